@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Net;
 using System.IO;
-using Openlab.Common;
 using Openlab.Utils.Html;
 
 namespace HouseClient
@@ -226,21 +225,18 @@ namespace HouseClient
                         innerList = tr.GetElementsByTagName("select");
 
                         string v = null;
-                        // Sub-types below Standard take a room and hall text only when the
-                        // sub-type is Unknow, and otherwise leave the value null. Standard and
-                        // above use the sub-type name instead. For example, 3 rooms and 2 halls
-                        // yield the converted 3 followed by 室, then the converted 2 followed by 厅.
-                        if (CurrentHouseData.SubType < HouseDataSubType.Standard)
+                        // Unknow and Standard (ordinary housing) take a room and hall text; the
+                        // kinds after Standard use the sub-type name instead. For example, 3 rooms
+                        // and 2 halls yield the converted 3 followed by 室, then the converted 2
+                        // followed by 厅.
+                        if (CurrentHouseData.SubType <= HouseDataSubType.Standard)
                         {
-                            if (CurrentHouseData.SubType == HouseDataSubType.Unknow)
-                            {
                                 HouseType type = CurrentHouseData.HouseType;
                                 v = CrawlHelper.CovertIntToToUpper(type.RoomCount) + "室";
                                 // The hall part is omitted when the office count is zero, so a
                                 // layout with rooms only produces just the room part.
                                 if (type.OfficeCount > 0)
                                     v += CrawlHelper.CovertIntToToUpper(type.OfficeCount) + "厅";
-                            }
                         }
                         else
                         {

@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Text;
-using Openlab.Common;
 using Openlab.Utils.Html;
-using HouseCommon;
-using Openlab.Utils.Http;
-using HouseClient.Res;
-using HouseClient.Plugin;
 using System.Threading;
 
 namespace HouseClient
@@ -84,7 +79,7 @@ namespace HouseClient
             string updstr = null;
             if (CurrentHouseData.IsOtherHouse)
                 updstr = "factory";                       
-            else if (CurrentHouseData.SubType >= HouseBaseType.Shop)
+            else if (CurrentHouseData.SubType >= HouseDataSubType.Shop)
                 updstr = "market";                       
             else
             {
@@ -182,9 +177,9 @@ namespace HouseClient
         {
             string errMsg = null;
             if (string.IsNullOrEmpty(errMsg))
-                CrawlHelper.TrySubString(body, "alert('", "'", out errMsg);
+                CrawlHelper.TrySubString(body, "alert('", "'", ref errMsg);
             if (string.IsNullOrEmpty(errMsg))
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out errMsg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref errMsg);
 
             LogManager.Error(Tag + tag + body);
             if (string.IsNullOrEmpty(errMsg))
@@ -418,7 +413,7 @@ namespace HouseClient
                         // url":" and the next quote, and the backslashes are stripped. For
                         // example, "url":"\/up\/a.jpg" gives /up/a.jpg. If the reply has no url,
                         // that image is skipped and the listing is still submitted.
-                        if (CrawlHelper.TrySubString(result, "url\":\"", "\"", out pagePh))
+                        if (CrawlHelper.TrySubString(result, "url\":\"", "\"", ref pagePh))
                         {
                             pagePh = pagePh.Replace("\\", "");
                             TextField imgHidden = curPage.GetFieldByName("fyzp");
@@ -480,7 +475,7 @@ namespace HouseClient
                             // The listing id is the text between "?id=" and the next "&" in the
                             // first matching row. It stays null when no row matches, and the post
                             // is still reported as successful.
-                            CrawlHelper.TrySubString(tr.HTML, "?id=", "&",out refid);
+                            CrawlHelper.TrySubString(tr.HTML, "?id=", "&",ref refid);
                             break;
                         }
                     }
@@ -511,9 +506,9 @@ namespace HouseClient
         {
             string errMsg = null;
             LogManager.Error(Tag + flag+":" + body);
-            CrawlHelper.TrySubString(body, "alert('", "'", out errMsg);
+            CrawlHelper.TrySubString(body, "alert('", "'", ref errMsg);
             if(string.IsNullOrEmpty(errMsg))
-                CrawlHelper.TrySubString(body, "alert(\"", "\"",out errMsg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"",ref errMsg);
             if (string.IsNullOrEmpty(errMsg))
             {
                 if(body.Length<50){

@@ -1,4 +1,3 @@
-using Openlab.Utils;
 using Openlab.Utils.Html;
 using System;
 using System.Collections.Generic;
@@ -146,9 +145,9 @@ namespace HouseClient
             string msg = null;
 
             if (string.IsNullOrEmpty(msg))
-                CrawlHelper.TrySubString(body, "alert('", "'", out msg);
+                CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out msg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msg);
             LogManager.Error(Tag + tag + body);
             if (string.IsNullOrEmpty(msg))
                 msg = StringResource.FormError;
@@ -392,7 +391,7 @@ namespace HouseClient
                             // housespicN field. The same path is copied into that field here, so
                             // the main form submits the photo. If the marker is missing, imgPath
                             // stays empty and the field is set to empty.
-                            CrawlHelper.TrySubString(imgTemp, "parent.document.getElementById('housespic" + i + "').value=\"", "\"", out imgPath);
+                            CrawlHelper.TrySubString(imgTemp, "parent.document.getElementById('housespic" + i + "').value=\"", "\"", ref imgPath);
                             string value = "housespic" + i;
                             curPage.SetValue(value, imgPath);
                         }
@@ -470,10 +469,10 @@ namespace HouseClient
         {
             string msg = null;
             LogManager.Error(Tag + flag + ":" + body);
-            CrawlHelper.TrySubString(body, "alert('", "'", out msg);
+            CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out msg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msg);
             }
             if (string.IsNullOrEmpty(msg))
             {
@@ -532,7 +531,7 @@ namespace HouseClient
             else
             {
                 string errormsg = string.Empty;
-                CrawlHelper.TrySubString(postbody, "alert('", "'", out errormsg);
+                CrawlHelper.TrySubString(postbody, "alert('", "'", ref errormsg);
                 if (errormsg == "")
                     errormsg = "刷新失败";
                 PostNext(errormsg);

@@ -1,6 +1,4 @@
-using Openlab.Common.Logging;
 using Openlab.Utils.Html;
-using Openlab.WebResource;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -86,7 +84,7 @@ namespace HouseClient
 
             string body = null;
             string contextUrl = HousePostBase.GetContextUrl(this.loginUrl, this.curPage.Form.GetAttributeString("action", string.Empty));
-            this.PostHelper.PostForm(contextUrl, this.loginUrl, this.curPage, null, out body);
+            this.PostHelper.PostForm(contextUrl, this.loginUrl, this.curPage, null, ref body);
 
 
             if (!string.IsNullOrEmpty(body))
@@ -322,7 +320,7 @@ namespace HouseClient
                     // Submit5 is removed so that its button value is not posted with the form.
                     this.curPage.Remove("Submit5");
                     Thread.Sleep(12000);
-                    this.PostHelper.PostForm(contextUrl, this.CurUrl, this.curPage, null, out body);
+                    this.PostHelper.PostForm(contextUrl, this.CurUrl, this.curPage, null, ref body);
                     if (!string.IsNullOrEmpty(body))
                     {
                         if (body.Contains("ok"))
@@ -399,7 +397,7 @@ namespace HouseClient
                                             if (string.IsNullOrEmpty(refId1))
                                             {
                                                 body = this.PostHelper.DownloadString(imageServer1, imageServer1);
-                                                CrawlHelper.TrySubString(body, "ajaxFormGet('", "','delete'", out refId1);
+                                                CrawlHelper.TrySubString(body, "ajaxFormGet('", "','delete'", ref refId1);
                                             }
                                         }
                                     }

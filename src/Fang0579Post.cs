@@ -6,18 +6,8 @@ using System.Text;
 using System.Drawing;
 using System.IO;
 
-using Openlab.Common;
-using Openlab.Common.Logging;
-using Openlab.Common.Web;
-using Openlab.Common.Web.Http;
-using Openlab.Common.Web.Dom;
-using Openlab.Common.Web.Html;
-using Openlab.Common.Web.Util;
-using Openlab.Utils;
 using Openlab.Utils.Html;
 
-using HouseCommon;
-using HouseCommon.Service;
 
 namespace HouseClient
 {
@@ -145,9 +135,9 @@ namespace HouseClient
             string msg = null;
             LogManager.Error(Tag + tag + body);
             if (string.IsNullOrEmpty(msg))
-                CrawlHelper.TrySubString(body, "alert('", "'", out msg);
+                CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out msg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msg);
             if (string.IsNullOrEmpty(msg))
                 msg = StringResource.FormError;
             return msg;
@@ -238,7 +228,7 @@ namespace HouseClient
                              {
                                  floor = "门面";
                              }
-                             else if (CurrentHouseData.SubType == HouseDataSubType.Nomal)
+                             else if (CurrentHouseData.SubType == HouseDataSubType.Standard)
                              {
                                  // Floor count decides the building type for ordinary homes: more
                                  // than 12 floors is a high-rise, and 8 to 12 is a small

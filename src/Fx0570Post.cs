@@ -5,12 +5,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Web;
-using HouseCommon.Args;
-using HouseCommon.Helper;
-using HouseCommon.Model;
-using HouseCommon.Service;
-using HousePostCommon.Post;
-using Openlab.Http;
 using Openlab.Utils.Html;
 
 namespace HouseClient
@@ -228,7 +222,7 @@ namespace HouseClient
                             List<HtmlElement> inputs = element.GetElementsByTagName("input");
                             string rt = string.Empty;
                             //合租0，整租1
-                            if (CurrentHouseData.RentData.RentType == RentType.Complete)
+                            if (CurrentHouseData.RentData.RentType == RentType.Whole)
                                 rt = "1";
                             else
                                 rt = "0";

@@ -9,7 +9,6 @@ using System.Net;
 
 using System.Drawing;
 using System.IO;
-using HouseCommon;
 
 namespace HouseClient
 {
@@ -471,7 +470,7 @@ namespace HouseClient
 					if (input.Count > 0)
 					{
 						//对房源信息中的关键词进行过滤和替换，以避免提交时报“屏蔽的关键词”；
-						curPage.SetFieldValue(input[0], Content.Replace("return", string.Empty).Replace("select", string.Empty).Replace("横河", string.Empty).Replace("专做", string.Empty));
+						curPage.SetFieldValue(input[0], CurrentHouseData.Content.Replace("return", string.Empty).Replace("select", string.Empty).Replace("横河", string.Empty).Replace("专做", string.Empty));
 
 					}
 				}

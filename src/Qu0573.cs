@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Openlab.Utils.Http;
 using Openlab.Utils.Html;
 
 namespace HouseClient
@@ -54,7 +53,7 @@ namespace HouseClient
                         // The site reports errors through a JavaScript alert. Its text is shown to
                         // the user, and only when it cannot be extracted is a generic error logged
                         // with the whole page.
-                        CrawlHelper.TrySubString(html, "alert('", "'",out errMsg);
+                        CrawlHelper.TrySubString(html, "alert('", "'",ref errMsg);
                         if (string.IsNullOrEmpty(errMsg))
                         {
                             errMsg = StringResource.FormError;
@@ -166,7 +165,7 @@ namespace HouseClient
                     // Office and shop listings have no room layout, so fixed options are used.
                     // Homes get the room and hall counts turned into Chinese numerals. For
                     // example, 3 rooms and 2 halls gives "三室二厅".
-                    if (CurrentHouseData.SubType == HouseDataSubType.Write)
+                    if (CurrentHouseData.SubType == HouseDataSubType.Office)
                     {
                         value = "其它";
                     }
@@ -319,7 +318,7 @@ namespace HouseClient
 
             // Photos and fields go in one multipart post, with the form page as its referrer. An
             // empty reply is taken as a network or service failure.
-            PostHelper.UploadImages(postUrl, CurUrl, curPage, null, out responseText);
+            PostHelper.UploadImages(postUrl, CurUrl, curPage, null, ref responseText);
             if (!string.IsNullOrEmpty(responseText))
             {
                 // Success is detected only by the word "成功" (success) somewhere in the reply.
@@ -362,7 +361,7 @@ namespace HouseClient
                 else
                 {
                     string errMessage = null;
-                    CrawlHelper.TrySubString(responseText, "alert('", "'", out errMessage);
+                    CrawlHelper.TrySubString(responseText, "alert('", "'", ref errMessage);
 
                     if (string.IsNullOrEmpty(errMessage))
                     {

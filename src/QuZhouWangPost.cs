@@ -1,7 +1,3 @@
-using Commons;
-using HouseCommon.Design;
-using HouseCommon.Model;
-using Openlab.Utils;
 using Openlab.Utils.Html;
 using System;
 using System.Collections.Generic;
@@ -180,7 +176,7 @@ namespace HouseClient
         {
             Thread.Sleep(3000);
 
-            CurUrl = this.CurrentHouseData.DataType == HouseDataType.Sale ? this.sellUrl : this.rentUrl;
+            CurUrl = this.CurrentHouseData.DataType == HouseDataType.Sell ? this.sellUrl : this.rentUrl;
 
             string body = this.PostHelper.DownloadString(CurUrl, CurUrl);
 
@@ -451,7 +447,7 @@ namespace HouseClient
                 curPage.SetValue("code", imgCode);
             }
             string saction = "";
-            if(CurrentHouseData.DataType == HouseDataType.Sale)saction = "addhousesale";
+            if(CurrentHouseData.DataType == HouseDataType.Sell)saction = "addhousesale";
             else saction = "addhouserent";
             string postUrl = GetContextUrl(CurUrl, "/Account/MemberHouseAddOver.aspx?saction="+saction);
             string body = null;
@@ -533,7 +529,7 @@ namespace HouseClient
                 imgArgs.Add("maxSize", "512000");
                 imgArgs.Add("createThumb", "true");
                 imgArgs.Add("thumbWidth", "320");
-                imgArgs.Add("from", CurrentHouseData.DataType == HouseDataType.Sale ? "HouseSales" : "HouseSales");
+                imgArgs.Add("from", CurrentHouseData.DataType == HouseDataType.Sell ? "HouseSales" : "HouseSales");
                 imgArgs.Add("createMiddle", "false");
                 imgArgs.Add("uploadDir", "Upload/images/");
                 imgArgs.Add("debug", "false");

@@ -1,5 +1,3 @@
-using HouseCommon;
-using Openlab.Utils;
 using Openlab.Utils.Html;
 using System;
 using System.Collections.Generic;
@@ -205,7 +203,7 @@ namespace HouseClient
         /// </summary>
         protected override void PostHouseData()
         {
-            if (CurrentHouseData.DataType == HouseDataType.SecondHand)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 CurUrl = sellUrl;
             else
                 CurUrl = rentUrl;
@@ -315,7 +313,7 @@ namespace HouseClient
                         if (text.Contains(@"付款方式："))
                         {
                             var selects = tr.GetElementsByTagName("select");
-                            if (CurrentHouseData.DataType == HouseDataType.SecondHand)
+                            if (CurrentHouseData.DataType == HouseDataType.Sell)
                             {
                                 curPage.SetSelectByText(selects[0], CurrentHouseData.RentData.Payment.ToString(),0);
                             }
@@ -574,7 +572,7 @@ namespace HouseClient
         {
             // The save endpoint is resolved relative to the form URL. Sale and rent each post to
             // their own addup page.
-            string url = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.SecondHand ? @"cs_addup.php" : @"cz_addup.php");
+            string url = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? @"cs_addup.php" : @"cz_addup.php");
 
             string body = null;
 
@@ -582,7 +580,7 @@ namespace HouseClient
 
             if (!string.IsNullOrEmpty(body))
             {
-                var succSign = CurrentHouseData.DataType == HouseDataType.SecondHand ? @"信息发布成功" : "信息发布成功";
+                var succSign = CurrentHouseData.DataType == HouseDataType.Sell ? @"信息发布成功" : "信息发布成功";
                 if (body.Contains(succSign))
                 {
                     // After a brief pause, the management list is read to find the new listing's
@@ -590,7 +588,7 @@ namespace HouseClient
                     // Otherwise houseId stays as passed in, which is empty when called from the
                     // captcha callback or PostHouseData.
                     System.Threading.Thread.Sleep(200);
-                    var urlPath = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.SecondHand ? @"cs_manage.php?houtaititle=管理出售信息" : @"cz_manage.php?houtaititle=管理出租信息");
+                    var urlPath = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? @"cs_manage.php?houtaititle=管理出售信息" : @"cz_manage.php?houtaititle=管理出租信息");
                     body = PostHelper.DownloadString(urlPath, url);
                     if (body.Contains(CurrentHouseData.UserDefineCode))
                     {
@@ -625,7 +623,7 @@ namespace HouseClient
         {
             string url = string.Empty;
 
-            if (CurrentHouseData.DataType == HouseDataType.SecondHand)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 url = "http://www.qzfclm.com/user/cs_del.php?id=" + CurDataRefId;
             else
                 url = "http://www.qzfclm.com/user/cz_del.php?id=" + CurDataRefId;
@@ -651,7 +649,7 @@ namespace HouseClient
         {
             string url = string.Empty;
 
-            if (CurrentHouseData.DataType == HouseDataType.SecondHand)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 url = "http://www.qzfclm.com/user/cs_up.php?id=" + CurDataRefId + @"&cs_infotype=个人&page=1";
             else
                 url = "http://www.qzfclm.com/user/cz_up.php?id=" + CurDataRefId + @"&cz_infotype=个人&page=1";

@@ -7,10 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using HousePostCommon;
-using Openlab.Utils;
 using Openlab.Utils.Html;
-using Openlab.Utils.Http;
 
 namespace HouseClient
 {
@@ -190,7 +187,7 @@ namespace HouseClient
         protected override void PostHouseData()
         {
             addArea = 0;
-            if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 CurUrl = sellUrl;
             else
                 CurUrl = rentUrl;
@@ -218,7 +215,7 @@ namespace HouseClient
                         itemText = itemText.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "");
                         if (itemText.Contains("小区名称："))
                         {
-                            if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+                            if (CurrentHouseData.DataType == HouseDataType.Sell)
                             {
                                 curPage.SetFieldValue(curPage.GetFieldByName("sellhouse.communityname").Ele, CurrentHouseData.AreaName);
                                 curPage.SetFieldValue(curPage.GetFieldByName("sellhouse.communityid").Ele, areaid);
@@ -318,7 +315,7 @@ namespace HouseClient
                     // 房源描述内容
                     String planPre = String.Empty;
                     String urlPost = String.Empty;
-                    if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+                    if (CurrentHouseData.DataType == HouseDataType.Sell)
                     {
                         planPre = "sell";   // 出售
                         urlPost = sellSaveUrl;
@@ -343,7 +340,7 @@ namespace HouseClient
 
                     // 图片上传部分
                     List<HouseImage> imagePaths = CurrentHouseData.AllImages;
-                    if (CurrentHouseData.DataType == HouseDataType.LocalRent)
+                    if (CurrentHouseData.DataType == HouseDataType.Rent)
                     {
                         if (imagePaths.Count > 4) { imagePaths = imagePaths.GetRange(0, 4); }
                     }
@@ -387,7 +384,7 @@ namespace HouseClient
 
                             string inputStyle = string.Empty;
                             //判断销售类型为LocalSell 并且图片的类型为Default
-                            if(image.ImageType == HouseImageEnum.Default && CurrentHouseData.DataType == HouseDataType.LocalSell)
+                            if(image.ImageType == HouseImageEnum.Default && CurrentHouseData.DataType == HouseDataType.Sell)
                             {
                                 if (string.IsNullOrEmpty(outImagName3))
                                     outImagName3 = filename;
@@ -435,7 +432,7 @@ namespace HouseClient
                     curPage.SetValue(planPre + "house.piccounta", indexRentImgs.ToString());
                     curPage.SetValue(planPre + "house.piccountb", indexSellImgs.ToString());
 
-                    urlPost = CurrentHouseData.DataType == HouseDataType.LocalSell ? sellSaveUrl : rentSaveUrl;
+                    urlPost = CurrentHouseData.DataType == HouseDataType.Sell ? sellSaveUrl : rentSaveUrl;
                     PostHelper.UploadImages(urlPost, CurUrl, curPage, null, ref body);
                     #endregion
                     if (string.IsNullOrEmpty(body) || !body.Contains("保存成功！"))
@@ -454,7 +451,7 @@ namespace HouseClient
                         string houseId = string.Empty;
                         CrawlHelper.TrySubString(body, "'" + planPre + "houseid':'", "'", ref houseId);
 
-                        string t = CurrentHouseData.DataType == HouseDataType.LocalSell ? "cs" : "cz";
+                        string t = CurrentHouseData.DataType == HouseDataType.Sell ? "cs" : "cz";
                         string houseUrl = "http://www.tmsf.com/esf/xq_" + t + "look_" + houseId + ".htm";
 
                         ItemPostStop(HousePostStatus.Create(true, houseUrl, houseId));
@@ -529,7 +526,7 @@ namespace HouseClient
             // 发布处理
             string urlPost = String.Empty;
             // 填写完成后，提交处理
-            if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 urlPost = sellSaveUrl;
             else
                 urlPost = rentSaveUrl;
@@ -551,7 +548,7 @@ namespace HouseClient
                     curPage = HousePostWebPage.Create(postForm);
                     curPage.SetValue("page", "1");      // 第一页的，新发布的应该在这里
                     string itemPostUrl = ""; 
-                    if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+                    if (CurrentHouseData.DataType == HouseDataType.Sell)
                         itemPostUrl = "http://www.tmsf.com/mem/WebHouse_toSellhouseSeachList.jspx";
                     else
                         itemPostUrl = "http://www.tmsf.com/mem/WebHouse_toRentalSeachList.jspx";
@@ -567,7 +564,7 @@ namespace HouseClient
 
                         if (communityname == CurrentHouseData.AreaName)
                         {
-                            if (CurrentHouseData.DataType == HouseDataType.LocalSell)
+                            if (CurrentHouseData.DataType == HouseDataType.Sell)
                                 houseId = houseHash["sellhouseid"].ToString();
                             else
                                 houseId = houseHash["rentalhouseid"].ToString();

@@ -4,12 +4,9 @@ using System.Text;
 using System.Threading;
 using System.IO;
 
-using Openlab.Utils;
 using Openlab.Utils.Html;
 
-using House.Common;
 using System.Web;
-using My58Project.Client.Plugin;
 
 namespace HouseClient
 {
@@ -41,7 +38,7 @@ namespace HouseClient
             curPage.SetValue("ctl00$SiteHeader$btnLogin.y", "2");
             string actionUrl = curPage.Form.GetAttributeString("action", string.Empty);
             actionUrl = GetContextUrl(loginUrl, "/house/user/Login.aspx");
-            PostHelper.PostForm(actionUrl, loginUrl, curPage,null ,out body);
+            PostHelper.PostForm(actionUrl, loginUrl, curPage,null ,ref body);
             string error = GetErrorMsg(body, "LoginProc:", true);
 
             //判定登录状态
@@ -52,7 +49,7 @@ namespace HouseClient
 
                 string exipreTimeString = null;
                 bool isFree = false;
-                if (CrawlHelper.TrySubString(body, "期日：", " ", out exipreTimeString))
+                if (CrawlHelper.TrySubString(body, "期日：", " ", ref exipreTimeString))
                 {
                     DateTime exipreTime = DateTime.Parse(exipreTimeString);
                     if (exipreTime >= HouseGlobal.SrvDateTime)
@@ -91,15 +88,15 @@ namespace HouseClient
             string msgError = null;
             if(string.IsNullOrEmpty(msgError))
             {
-                CrawlHelper.TrySubString(body, "alert('", "'", out msgError);
+                CrawlHelper.TrySubString(body, "alert('", "'", ref msgError);
             }
             if (string.IsNullOrEmpty(msgError))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out msgError);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msgError);
             }
             if (string.IsNullOrEmpty(msgError))
             {
-                CrawlHelper.TrySubString(body, "'msg':'", "'", out msgError);
+                CrawlHelper.TrySubString(body, "'msg':'", "'", ref msgError);
             }
             if (string.IsNullOrEmpty(msgError) && body.Length < 50)
             {
@@ -159,7 +156,7 @@ namespace HouseClient
                     string actionUrl1 = imageCurPage.Form.GetAttributeString("action", string.Empty);
                     actionUrl1 = GetContextUrl(CurUrl, actionUrl1);
 
-                    PostHelper.UploadImages(actionUrl1, CurUrl, imageCurPage, null, out imageBody);
+                    PostHelper.UploadImages(actionUrl1, CurUrl, imageCurPage, null, ref imageBody);
                     if (!string.IsNullOrEmpty(imageBody))
                     {
                         imageCurPage = HousePostWebPage.Create(imageBody);
@@ -360,13 +357,13 @@ namespace HouseClient
 
                 Thread.Sleep(20 * 1000);
 
-                PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, out body);
+                PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, ref body);
                 if (body.Contains("请选择区域和地段"))
                 {
                     string addressManager = curPage.GetFieldByName("ctl00$ctl00$body$content$ddlAddress").FieldValue;
                     curPage = HousePostWebPage.Create(body);
                     curPage.SetValue("ctl00$ctl00$body$content$ddlAddress", addressManager);
-                    PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, out body);
+                    PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, ref body);
                 }
 
                 if (body.Contains("发布成功") || body.IndexOf("result.aspx?type=" + t + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
@@ -376,7 +373,7 @@ namespace HouseClient
                     if (body.IndexOf("result.aspx?type=" + t + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
                     {
                         string temp = null;
-                        if (CrawlHelper.TrySubString(body, "location.href = '", "'", out temp))
+                        if (CrawlHelper.TrySubString(body, "location.href = '", "'", ref temp))
                         {
                             temp = GetContextUrl(CurUrl, temp);
                             body = PostHelper.DownloadString(temp, CurUrl);
@@ -424,7 +421,7 @@ namespace HouseClient
                 {
                     error = GetErrorMsg(body, "SubmitPost:", true);
                     string curTmpUrl = null;
-                    if (CrawlHelper.TrySubString(body, "location.href = '", "'", out curTmpUrl))
+                    if (CrawlHelper.TrySubString(body, "location.href = '", "'", ref curTmpUrl))
                     {
                         error = PostHelper.DownloadString(GetContextUrl(CurUrl, curTmpUrl));
                     }

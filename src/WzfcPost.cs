@@ -622,7 +622,7 @@ namespace HouseClient
             {
                 GetCheckList(retList, list, this.CurrentHouseData.OfficeData.BaseService);
             }
-            else if (CurrentHouseData.SubType == HouseDataSubType.Betwvilla)
+            else if (CurrentHouseData.SubType == HouseDataSubType.Villa)
             {
                 GetCheckList(retList, list, this.CurrentHouseData.VillaData.HaveList);
             }

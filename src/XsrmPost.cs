@@ -43,7 +43,7 @@ namespace HouseClient
                 curPage.SetValue("password", CurrentSiteUser.Password);
                string postUrl=curPage.Form.GetAttributeString("action", string.Empty);
                postUrl = GetContextUrl(loginUrl, postUrl);
-                PostHelper.PostForm(postUrl, loginUrl, curPage, null, out body);
+                PostHelper.PostForm(postUrl, loginUrl, curPage, null, ref body);
                 // A successful login is recognised only by the response script calling
                 // history.back(-1). Any other body counts as a failure and is searched for an
                 // alert message.
@@ -81,11 +81,11 @@ namespace HouseClient
             string errorMsg = null;
             if (string.IsNullOrEmpty(errorMsg))
             {
-                CrawlHelper.TrySubString(body,"alert('", "'", out errorMsg);
+                CrawlHelper.TrySubString(body,"alert('", "'", ref errorMsg);
             }
             if (string.IsNullOrEmpty(errorMsg))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out errorMsg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref errorMsg);
             }
             LogManager.Error(Tag + tag + body);
             if (string.IsNullOrEmpty(errorMsg))
@@ -121,9 +121,9 @@ namespace HouseClient
                        list = p.GetElementsByTagName("input");
                        string ss = "店铺厂房";
                        // A listing that matches neither branch keeps the default category "店铺厂房".
-                       if (CurrentHouseData.DataType == HouseDataType.RentSell)
+                       if (CurrentHouseData.DataType == HouseDataType.Sell)
                            ss = "二手房产";
-                       else if (CurrentHouseData.DataType == HouseDataType.RentSell)
+                       else if (CurrentHouseData.DataType == HouseDataType.Rent)
                            ss = "出租房屋";
                        curPage.SelectRadioByNextText(list[0], ss);
                    }
@@ -132,9 +132,9 @@ namespace HouseClient
                        list = p.GetElementsByTagName("input");
                        // A listing that matches neither branch keeps the default type "出售信息".
                        string ss = "出售信息";
-                       if (CurrentHouseData.DataType == HouseDataType.RentSell)
+                       if (CurrentHouseData.DataType == HouseDataType.Sell)
                            ss = "出售信息";
-                       else if (CurrentHouseData.DataType == HouseDataType.RentSell)
+                       else if (CurrentHouseData.DataType == HouseDataType.Rent)
                            ss = "出租信息";
                        curPage.SelectedRadioByValue(list[0], ss);
                    }
@@ -280,7 +280,7 @@ namespace HouseClient
          // GetContextUrl as in the login.
          mpostUrl= CurUrl+curPage.Form.GetAttributeString("action", string.Empty);
          string localbody=null;
-      PostHelper.PostForm(mpostUrl, CurUrl, curPage, null, out localbody);
+      PostHelper.PostForm(mpostUrl, CurUrl, curPage, null, ref localbody);
          if (!string.IsNullOrEmpty(localbody))
          {
                 // A post counts as successful unless the response contains the site's error-page
@@ -389,10 +389,10 @@ namespace HouseClient
         {
             string errorMsg = null;
             LogManager.Error(Tag + flag + ":" + body);
-            CrawlHelper.TrySubString(body, "alert('", "'", out errorMsg);
+            CrawlHelper.TrySubString(body, "alert('", "'", ref errorMsg);
             if (string.IsNullOrEmpty(errorMsg))
             {
-                CrawlHelper.TrySubString(body,"alert(\"", "\"", out errorMsg);
+                CrawlHelper.TrySubString(body,"alert(\"", "\"", ref errorMsg);
             }
             if (string.IsNullOrEmpty(errorMsg))
             {
@@ -434,7 +434,7 @@ namespace HouseClient
            HouseType ht= CurrentHouseData.HouseType;
                // Only common housing is mapped from room and hall counts. Other sub types get a
                // fixed site label, and unknown ones get "其他".
-               if (CurrentHouseData.SubType == HouseDataSubType.Common)
+               if (CurrentHouseData.SubType == HouseDataSubType.Standard)
                {
                    // A room count of 0 or below matches no branch and keeps SubTypeName.
                    if (ht.RoomCount == 1)
@@ -494,7 +494,7 @@ namespace HouseClient
                {
                    st = "仓库";
                }
-               else if (CurrentHouseData.SubType == HouseDataSubType.VillaDetached)
+               else if (CurrentHouseData.SubType == HouseDataSubType.Villa)
                {
                    st = "别墅";
                }

@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Drawing;
 
-using Openlab.Utils;
 using Openlab.Utils.Html;
 
 namespace HouseClient
@@ -103,12 +102,12 @@ namespace HouseClient
             string postUrl = curPage.Form.GetAttributeString("action", string.Empty);
             postUrl = GetContextUrl(loginUrl, postUrl);
             string body = null;
-            PostHelper.PostForm(postUrl, loginUrl, curPage, null, out body);
+            PostHelper.PostForm(postUrl, loginUrl, curPage, null, ref body);
 
             string to = null;
             // After login the site may answer with a script redirect rather than a message, so a
             // location target starting with "second" also counts as a successful login.
-            CrawlHelper.TrySubString(body, "location='", "'", out to);
+            CrawlHelper.TrySubString(body, "location='", "'", ref to);
             if (body.Contains("登录成功")
                 || (!string.IsNullOrEmpty(to) && to.StartsWith("second")))
             {
@@ -156,10 +155,10 @@ namespace HouseClient
             string msg = null;
 
             LogManager.Error(Tag + flag + ":" + body);
-            CrawlHelper.TrySubString(body, "alert('", "'", out msg);
+            CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out msg);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msg);
             }
 
             if (string.IsNullOrEmpty(msg))
@@ -198,7 +197,7 @@ namespace HouseClient
             string body = null;
             // Posted with UploadData rather than PostForm because the page may carry image file
             // fields.
-            PostHelper.UploadData(postUrl, this.CurUrl, curPage, null, out body);
+            PostHelper.UploadData(postUrl, this.CurUrl, curPage, null, ref body);
 
             // The reply is accepted as a success if it holds either success word or a redirect to
             // "center/center", compared without regard to case.
@@ -265,15 +264,15 @@ namespace HouseClient
             // reused.
             this.imgCodeName = null;
             // A SubType outside these four leaves CurUrl as it was from the previous listing.
-            if (CurrentHouseData.SubType == HouseDataSubType.Residence)
+            if (CurrentHouseData.SubType == HouseDataSubType.Standard)
             {
                 this.CurUrl = this.sellUrl;
             }
-            else if (CurrentHouseData.SubType == HouseDataSubType.CommericalOffice)
+            else if (CurrentHouseData.SubType == HouseDataSubType.Office)
             {
                 this.CurUrl = this.officeUrl;
             }
-            else if (CurrentHouseData.SubType == HouseDataSubType.Shops)
+            else if (CurrentHouseData.SubType == HouseDataSubType.Shop)
             {
                 this.CurUrl = this.shopUrl;
             }
@@ -583,7 +582,7 @@ namespace HouseClient
 
             this.GetCheckList(retList, list, CurrentHouseData.RentData.HouseHave);
 
-            if (CurrentHouseData.SubType == HouseDataSubType.CommericalOffice)
+            if (CurrentHouseData.SubType == HouseDataSubType.Office)
             {
                 this.GetCheckList(retList, list, CurrentHouseData.OfficeData.BaseService);
             }
@@ -591,7 +590,7 @@ namespace HouseClient
             {
                 this.GetCheckList(retList, list, CurrentHouseData.VillaData.HaveList);
             }
-            else if (CurrentHouseData.SubType == HouseDataSubType.Shops)
+            else if (CurrentHouseData.SubType == HouseDataSubType.Shop)
             {
                 this.GetCheckList(retList, list, CurrentHouseData.ShopData.BaseService);
             }

@@ -1,6 +1,4 @@
-using Openlab.Common.Logging;
 using Openlab.Utils.Html;
-using Openlab.WebResource;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -66,7 +64,7 @@ namespace HouseClient
             
             var contextUrl = this.curPage.Form.GetAttributeString("action", string.Empty);
             contextUrl = HousePostBase.GetContextUrl(this.loginUrl, contextUrl);
-            this.PostHelper.PostForm(contextUrl, this.loginUrl, this.curPage, null, out body);
+            this.PostHelper.PostForm(contextUrl, this.loginUrl, this.curPage, null, ref body);
 
             // The site has no explicit success flag. Landing on a page that holds the system title
             // is taken as a logged-in session.
@@ -114,11 +112,11 @@ namespace HouseClient
             string errorMessage = null;
             LogManager.Error(Tag + flag + ":" + body);
 
-            CrawlHelper.TrySubString(body, "alert('", "'", out errorMessage);
+            CrawlHelper.TrySubString(body, "alert('", "'", ref errorMessage);
 
             if (string.IsNullOrEmpty(errorMessage))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out errorMessage);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref errorMessage);
             }
 
             if (string.IsNullOrEmpty(errorMessage))
@@ -197,7 +195,7 @@ namespace HouseClient
             deleteData.SetValue("Submit", "删除");
 
             string body = null;
-            this.PostHelper.PostForm(url, this.CurUrl, deleteData, null, out body);
+            this.PostHelper.PostForm(url, this.CurUrl, deleteData, null, ref body);
             return true;
         }
 
@@ -257,7 +255,7 @@ namespace HouseClient
                         string dataTypeText = null;
                         // A QiuGou sub-type turns the listing into a wanted ad. For example, Sell
                         // becomes "求购" rather than "出售".
-                        if (this.CurrentHouseData.SubType == HouseDataSubType.QiuGou)
+                        if (this.CurrentHouseData.SubType == HouseDataSubType.CommunityBuy)
                         {
                             dataTypeText = this.CurrentHouseData.DataType == HouseDataType.Sell ? "求购" : "求租";
                         }
@@ -389,7 +387,7 @@ namespace HouseClient
 
                 var contextUrl = this.curPage.Form.GetAttributeString("action", string.Empty);
                 contextUrl = HousePostBase.GetContextUrl(this.CurUrl, contextUrl);
-                this.PostHelper.PostForm(contextUrl, this.CurUrl, this.curPage, null, out body);
+                this.PostHelper.PostForm(contextUrl, this.CurUrl, this.curPage, null, ref body);
                 // Success is recognised only by the "发布成功" text. The item is reported with a null
                 // url and refId.
                 if (body.Contains("发布成功"))

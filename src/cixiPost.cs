@@ -186,13 +186,13 @@ namespace HouseClient
 
                         // Wanted listings are posted as wanted-to-buy or wanted-to-rent, the
                         // others as for-sale or for-rent.
-                        if (CurrentHouseData.SubType == HouseDataSubType.RENTWANT)
+                        if (CurrentHouseData.SubType == HouseDataSubType.CommunityBuy)
                         {
-                            select = CurrentHouseData.DataType == HouseDataType.SELL ? "求购" : "求租";
+                            select = CurrentHouseData.DataType == HouseDataType.Sell ? "求购" : "求租";
                         }
                         else
                         {
-                            select = CurrentHouseData.DataType == HouseDataType.SELL ? "出售" : "出租";
+                            select = CurrentHouseData.DataType == HouseDataType.Sell ? "出售" : "出租";
                         }
                         curPage.SetSelectByText(selects[0], select);
                         //小区名称

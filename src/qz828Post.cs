@@ -194,7 +194,7 @@ namespace HouseClient
         /// <summary>发布</summary>
         protected override void PostHouseData()
         {
-            if (CurrentHouseData.DataType == HouseDataType.SELL)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 CurUrl = sellUrl;
             else
                 CurUrl = rentUrl;
@@ -430,7 +430,7 @@ namespace HouseClient
         }
         private void SubmitPost(string imgCode, string houseId)
         {
-            string url = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.SELL ? "sell_add.aspx" : "rent_add.aspx");
+            string url = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? "sell_add.aspx" : "rent_add.aspx");
             string body = null;
             PostHelper.PostForm(url, CurUrl, curPage, null, ref body);
             if (!string.IsNullOrEmpty(body))
@@ -440,7 +440,7 @@ namespace HouseClient
                 if (body.Contains("modify.aspx?"))
                 {
                     System.Threading.Thread.Sleep(200);
-                    string listUrl = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.SELL ? "sell_list.aspx" : "rent_list.aspx");
+                    string listUrl = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? "sell_list.aspx" : "rent_list.aspx");
                     body = PostHelper.DownloadString(listUrl, url);
                     // The id is read only if the new title appears in the list; if it does not,
                     // success is still reported with the id passed in, which is empty on the post
@@ -448,7 +448,7 @@ namespace HouseClient
                     if (body.Contains(CurrentHouseData.Title))
                     {
                         CrawlHelper.TrySubString(body, 
-                                                 CurrentHouseData.DataType == HouseDataType.SELL ? "sell_modify.aspx?secondhouseID=" : "rent_modify.aspx?secondhouseID=",
+                                                 CurrentHouseData.DataType == HouseDataType.Sell ? "sell_modify.aspx?secondhouseID=" : "rent_modify.aspx?secondhouseID=",
                                                  "\"", 
                                                  ref houseId);
                     }
@@ -482,7 +482,7 @@ namespace HouseClient
             // Delete and refresh call a different host from login and posting, with the stored
             // listing id in the query string.
             string url = string.Empty;
-            if (CurrentHouseData.DataType == HouseDataType.SELL)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 url = "http://www.0570fx.com/user/cs_del.php?id=" + CurDataRefId;
             else
                 url = "http://www.0570fx.com/user/cz_del.php?id=" + CurDataRefId;
@@ -504,7 +504,7 @@ namespace HouseClient
         protected override void RefreshHouseData()
         {
             string url = string.Empty;
-            if (CurrentHouseData.DataType == HouseDataType.SELL)
+            if (CurrentHouseData.DataType == HouseDataType.Sell)
                 url = "http://www.0570fx.com/user/cs_up.php?id=" + CurDataRefId + "&cs_infotype=个人&page=1";
             else
                 url = "http://www.0570fx.com/user/cz_up.php?id=" + CurDataRefId + "&cz_infotype=个人&page=1";

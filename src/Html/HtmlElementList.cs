@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Openlab.Utils.Html
+{
+    public class HtmlElementList : List<HtmlElement>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace HouseClient
+{
+    public enum HouseDataType
+    {
+        Sell,
+        Rent
+    }
+}

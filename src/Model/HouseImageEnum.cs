@@ -1,0 +1,10 @@
+namespace HouseClient
+{
+    public enum HouseImageEnum
+    {
+        Default,
+        Huxingtu,
+        Roomtu,
+        Orgtu
+    }
+}

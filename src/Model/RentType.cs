@@ -1,0 +1,9 @@
+namespace HouseClient
+{
+    public enum RentType
+    {
+        Whole,
+        Share,
+        Single
+    }
+}
