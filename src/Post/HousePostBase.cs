@@ -23,6 +23,7 @@ namespace HouseClient
         private HousePostAction _action;
         private int _index;
         private Action<bool, string, List<HousePostStatus>> _finished;
+        private Action<bool, string> _loginCallback;
 
         protected HousePostBase(Encoding encoding)
         {
@@ -51,7 +52,26 @@ namespace HouseClient
             get { return HouseGlobal.CurrentUser.MobileNo; }
         }
 
-        protected Action<bool, string> LoginCallback { get; set; }
+        /// <summary>
+        /// Answers a login. Setting it starts a new login, so _isLogin turns false; calling it sets
+        /// _isLogin to the result.
+        /// </summary>
+        protected Action<bool, string> LoginCallback
+        {
+            get
+            {
+                return (success, message) =>
+                {
+                    _isLogin = success;
+                    _loginCallback(success, message);
+                };
+            }
+            set
+            {
+                _isLogin = false;
+                _loginCallback = value;
+            }
+        }
 
         /// <summary>Set by the caller: shows a captcha and answers through InputImageCodeCallback.</summary>
         public Action<InputImageCodeArgs> UserInputImageCode { get; set; }
@@ -73,7 +93,6 @@ namespace HouseClient
             _index = -1;
             LoginCallback = (success, message) =>
             {
-                _isLogin = success;
                 if (success)
                     DoNext();
                 else
