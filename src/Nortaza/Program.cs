@@ -40,6 +40,9 @@ namespace Nortaza
             foreach (PropertyInfo property in typeof(ClientUser).GetProperties())
                 property.SetValue(HouseGlobal.CurrentUser, ConfigurationManager.AppSettings[property.Name]);
             List<HouseData> listings = check ? new List<HouseData>() : JsonConvert.DeserializeObject<List<HouseData>>(File.ReadAllText(args[4]));
+            List<string> ids = args.Skip(5).ToList();
+            if (action != HousePostAction.Post)
+                listings = listings.Take(ids.Count).ToList();
 
             HousePostBase poster = (HousePostBase)Activator.CreateInstance(site);
             poster.UserInputImageCode = captcha =>
@@ -53,7 +56,7 @@ namespace Nortaza
             };
             bool finished = false;
             string loginError = null;
-            poster.Start(new SiteUser { UserName = args[1], Password = args[2] }, action, listings, args.Skip(5).ToList(), (login, message, statuses) =>
+            poster.Start(new SiteUser { UserName = args[1], Password = args[2] }, action, listings, ids, (login, message, statuses) =>
             {
                 finished = true;
                 if (!login)
