@@ -86,7 +86,7 @@ namespace HouseClient
                 this.curPage.SetValue("_", timeStamp);
                 // The captcha prompt appears only when the form page has a field named "code".
                 // Otherwise login is submitted straight away with an empty code, and SubmitLogin
-                // then leaves "code" unset.
+                // then leaves "chrcode" empty.
                 if (this.curPage.GetFieldByName("code") != null)
                 {
                     UserInputImageCode(new InputImageCodeArgs(this, this.ReGetImageCode(), "请输入登录验证码"));
@@ -106,7 +106,7 @@ namespace HouseClient
         {
             if (!string.IsNullOrEmpty(imgCode))
             {
-                curPage.SetValue("code", imgCode);
+                curPage.SetValue("chrcode", imgCode);
             }
 
             string body = null;
