@@ -15,8 +15,8 @@ namespace HouseClient
         private string loginUrl = "http://www.qz156.com/user/login.php";
         private string Tag = "Qz156.";
         private HousePostWebPage curPage = null;
-        private string rentUrl = Uri.EscapeUriString("http://www.qz156.com/user/cz_add.php?houtaititle=发布出租信息");
-        private string sellUrl = Uri.EscapeUriString("http://www.qz156.com/user/cs_add.php?houtaititle=发布出售信息");
+        private string rentUrl = "http://www.qz156.com/user/cz_add.php?houtaititle=发布出租信息";
+        private string sellUrl = "http://www.qz156.com/user/cs_add.php?houtaititle=发布出售信息";
 
         public Qu0573()
             : base(Encoding.GetEncoding("gb2312"))
