@@ -37,7 +37,7 @@ namespace HouseClient
         public override bool CheckLogin()
         {
             // 检查是否保持登录状态
-            return base.CheckLogin(sellUrl, "信息标题：");
+            return base.CheckLogin(sellUrl, "小区名称：");
         }
 
         // 接收用户输入验证码完毕事件。
