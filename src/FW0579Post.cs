@@ -360,7 +360,7 @@ namespace HouseClient
                                 string refId1 = string.Empty;
                                 // The upload path segment differs by DataType. Rent later uses a
                                 // fixed lowercase address that replaces the one built here.
-                                string mod = this.CurrentHouseData.DataType == HouseDataType.Sell ? "OutOld" : "OutRentd";
+                                string mod = this.CurrentHouseData.DataType == HouseDataType.Sell ? "OutOld" : "OutRent";
                                 try
                                 {
                                     var images2 = this.CurrentHouseData.AllImages;
