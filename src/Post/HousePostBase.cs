@@ -105,9 +105,10 @@ namespace HouseClient
 
         protected abstract void PostHouseData();
 
+        /// <summary>Whether the last login succeeded; a site class that can ask its site overrides it.</summary>
         public virtual bool CheckLogin()
         {
-            return false;
+            return _isLogin;
         }
 
         protected virtual void RefreshHouseData()

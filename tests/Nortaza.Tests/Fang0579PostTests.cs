@@ -72,12 +72,13 @@ namespace Nortaza.Tests
         }
 
         [Fact]
-        public void LogsInForTheCheckWhichTheClassLeavesToTheBase()
+        public void ChecksTheLoginThroughTheBase()
         {
             Fang0579Post poster = new Fang0579Post();
+            Assert.False(poster.CheckLogin());
 
             Assert.True(StandIn.Run<Fang0579Site>(poster, HousePostAction.Post, new List<HouseData>()).LoggedIn);
-            Assert.False(poster.CheckLogin());
+            Assert.True(poster.CheckLogin());
         }
 
         [Fact]
