@@ -42,8 +42,9 @@ namespace HouseClient
 
         public void PostForm(string url, string referer, HousePostWebPage page, Dictionary<string, string> headers, ref string body)
         {
-            string data = string.Join("&", page.Fields.Where(f => f.IsPosted && !(f is FileTextField))
-                .Select(f => HttpUtility.UrlEncode(f.FieldName, _encoding) + "=" + HttpUtility.UrlEncode(f.FieldValue ?? string.Empty, _encoding)));
+            // A field added without a name holds form data already encoded, and goes as it is.
+            string data = string.Join("&", page.Fields.Where(f => (f.IsPosted || f.Ele == null && f.FieldName == string.Empty) && !(f is FileTextField))
+                .Select(f => f.FieldName == string.Empty ? f.FieldValue : HttpUtility.UrlEncode(f.FieldName, _encoding) + "=" + HttpUtility.UrlEncode(f.FieldValue ?? string.Empty, _encoding)));
             body = Decode(Send("POST", url, referer, headers, "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes(data)));
         }
 
