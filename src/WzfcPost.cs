@@ -446,7 +446,7 @@ namespace HouseClient
             PostHelper.PostForm(url + "&return=ctl00$Main$LinkButton1", this.CurUrl, curPage, headerList, ref body);
             // A save response alone does not publish the entry. It only puts it in the member's
             // list, so success here is followed by a second post from that list page.
-            if (!string.IsNullOrEmpty(body) && (body.Contains("||sellupdate.aspx?id=") || body.Contains("window.close()")))
+            if (!string.IsNullOrEmpty(body) && (body.Contains("||sellupdate.aspx?id=") || body.Contains("||seekupdate.aspx?id=") || body.Contains("window.close()")))
             {
                 string url1 = string.Empty;
                 string type = string.Empty;
