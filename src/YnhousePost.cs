@@ -263,7 +263,7 @@ namespace HouseClient
             // Reset for each listing so a captcha field name found on an earlier form is not
             // reused.
             this.imgCodeName = null;
-            // A SubType outside these four leaves CurUrl as it was from the previous listing.
+            // A SubType outside these four takes the house form.
             if (CurrentHouseData.SubType == HouseDataSubType.Standard)
             {
                 this.CurUrl = this.sellUrl;
@@ -279,6 +279,10 @@ namespace HouseClient
             else if (CurrentHouseData.SubType == HouseDataSubType.Villa)
             {
                 this.CurUrl = this.villaUrl;
+            }
+            else
+            {
+                this.CurUrl = this.sellUrl;
             }
 
             string body = this.PostHelper.DownloadString(this.CurUrl, this.CurUrl);
