@@ -193,6 +193,7 @@ namespace HouseClient
             // before submitting.
             Thread.Sleep(8000);
             string flag = CurrentHouseData.SubTypeName;
+            mangerUrl = "http://house.cnyw.net/user.php?ac=house_main&action=";
             if (flag == "商铺" || flag == "商铺")
             {
                 CurUrl = "http://house.cnyw.net/user.php?ac=dianpu_add";
@@ -470,7 +471,7 @@ namespace HouseClient
 
                     foreach (var tr in curPage.Form.GetElementsByTagName("tr"))
                     {
-                        if (tr.Text.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "").Contains("出售"))
+                        if (tr.Text.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "").Contains(CurrentHouseData.DataType == HouseDataType.Sell ? "出售" : "出租"))
                         {
                             // The listing id is the text between "?id=" and the next "&" in the
                             // first matching row. It stays null when no row matches, and the post
