@@ -240,11 +240,11 @@ namespace HouseClient
                             var fitment=CurrentHouseData.ShortGanjiFitmentType;
                             // The local fitment names are mapped to the site's option texts. Any
                             // value not listed, including null, falls through to the top grade.
-                            if (fitment== "毛坯")
+                            if (fitment== "毛")
                                 fitment = "无装修";
-                            else if (fitment == "普通装修")
+                            else if (fitment == "简")
                                 fitment = "简易装修";
-                            else if (fitment == "中装")
+                            else if (fitment == "中")
                                 fitment = "中档装修";
                             else
                                 fitment = "高档装修";
@@ -325,7 +325,7 @@ namespace HouseClient
                     else if (sface.Contains("配套设施："))
                     {
                         List<HtmlElement> inputs = td.GetElementsByTagName("input");
-                        curPage.SetFieldValue(inputs[0], CurrentHouseData.RentData.HouseHave.ToString());
+                        curPage.SetFieldValue(inputs[0], CurrentHouseData.RentData.HouseHaveString);
                     }
                     else if (sface.Contains("交通介绍："))
                     {
