@@ -107,6 +107,8 @@ namespace SiteStandIn
             string code = _random.Next(1000, 10000).ToString();
             request.Session[key] = code;
             LastCaptcha = code;
+            // libgdiplus is not safe to draw with from several threads at once.
+            lock (typeof(Site))
             using (Bitmap bitmap = new Bitmap(60, 22))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             using (Font font = new Font(FontFamily.GenericMonospace, 12))
