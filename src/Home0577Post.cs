@@ -384,7 +384,7 @@ namespace HouseClient
 				else if (innerText.Contains("租赁方式"))
 				{
 					List<HtmlElement> input = div.GetElementsByTagName("input");
-					curPage.SelectRadioByNextText(input[0], CurrentHouseData.RentData.RentTypeString, 0);
+					curPage.SelectRadioByNextText(input[1], CurrentHouseData.RentData.RentTypeString, 0);
 					SetFiledValue(input[0], input[1]);
 					curPage.SelectRadioByNextText(input[4], CurrentHouseData.RentData.Restrict, 0);
 					SetFiledValue(input[3], input[4]);
