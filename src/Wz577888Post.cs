@@ -248,7 +248,7 @@ namespace HouseClient
                     else if (title.Contains("小区名称："))
                     {
                         List<HtmlElement> inputList = element.GetElementsByTagName("input");
-                        curPage.SetFieldValue(inputList[0], CurrentHouseData.Title);
+                        curPage.SetFieldValue(inputList[0], CurrentHouseData.AreaName);
                     }
                     else if (title.Contains("户型："))
                     {
@@ -280,7 +280,7 @@ namespace HouseClient
                                 fitment = "高";
                                 break;
                         }
-                        curPage.SetSelectByText(selectList[0], fitment, 1);
+                        curPage.SetSelectByText(selectList[1], fitment, 1);
                     }
                     else if (title.Contains("朝向："))
                     {
@@ -349,6 +349,7 @@ namespace HouseClient
                     curPage.Remove("ctl00$ctl00$body$content$btnUpfile" + i);
                     curPage.SetValue("ctl00$ctl00$body$content$txtUpfile" + i, string.Empty);
                 }
+                curPage.SetValue("ctl00$ctl00$body$content$btnAdd", "发布");
 
                 string actionUrl = curPage.Form.GetAttributeString("action", string.Empty);
                 actionUrl = GetContextUrl(CurUrl, actionUrl);
