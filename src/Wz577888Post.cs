@@ -349,7 +349,6 @@ namespace HouseClient
                     curPage.Remove("ctl00$ctl00$body$content$btnUpfile" + i);
                     curPage.SetValue("ctl00$ctl00$body$content$txtUpfile" + i, string.Empty);
                 }
-                curPage.SetValue("ctl00$ctl00$body$content$btnAdd", "发布");
 
                 string actionUrl = curPage.Form.GetAttributeString("action", string.Empty);
                 actionUrl = GetContextUrl(CurUrl, actionUrl);

@@ -10,7 +10,7 @@ namespace HouseClient
     /// </summary>
     public class HousePostWebPage
     {
-        private static readonly string[] UnpostedInputs = { "submit", "button", "reset", "image", "file" };
+        private static readonly string[] UnpostedInputs = { "button", "reset", "image", "file" };
 
         public HousePostWebPage()
         {
@@ -29,7 +29,10 @@ namespace HouseClient
             return index < forms.Count ? forms[index].HTML : string.Empty;
         }
 
-        /// <summary>Reads the first form of a page or form fragment: inputs, selects and textareas in order.</summary>
+        /// <summary>
+        /// Reads the first form of a page or form fragment: inputs, selects and textareas in order.
+        /// Every submit button is a field; a site class removes those it does not click.
+        /// </summary>
         public static HousePostWebPage Create(string html)
         {
             HtmlDocument document = HtmlDocument.Create(html);
