@@ -126,7 +126,9 @@ namespace HouseClient
                 request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                 request.UserAgent = "Mozilla/5.0 (Windows NT 6.1) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/49.0 Safari/537.36";
                 request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
-                request.Referer = referer;
+                // A referer with non-ASCII characters (a query in Chinese) goes out escaped, as a browser sends it.
+                Uri refererUri;
+                request.Referer = referer != null && referer.StartsWith("http") && Uri.TryCreate(referer, UriKind.Absolute, out refererUri) ? refererUri.AbsoluteUri : referer;
                 request.ContentType = contentType;
                 if (headers != null)
                 {
