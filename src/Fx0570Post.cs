@@ -329,7 +329,7 @@ namespace HouseClient
                             {
                                 case "毛": fitment = "无"; break;
                                 case "简": fitment = "一般"; break;
-                                case "中档": fitment = "中档"; break;
+                                case "中": fitment = "中档"; break;
                                 case "精": fitment = "新"; break;
                                 case "豪": fitment = "高档装修"; break;
                                 default: break;
