@@ -375,7 +375,7 @@ namespace HouseClient
                                 case "简":
                                     val = "一般";
                                     break;
-                                case "中档":
+                                case "中":
                                     val = "中档";
                                     break;
                                 case "精":
@@ -592,7 +592,7 @@ namespace HouseClient
                     body = PostHelper.DownloadString(urlPath, url);
                     if (body.Contains(CurrentHouseData.UserDefineCode))
                     {
-                        CrawlHelper.TrySubString(body, @"cz_up.php?id=", @"&", ref houseId);
+                        CrawlHelper.TrySubString(body, CurrentHouseData.DataType == HouseDataType.Sell ? @"cs_up.php?id=" : @"cz_up.php?id=", @"&", ref houseId);
                     }
 
                     ItemPostStop(HousePostStatus.Create(true, urlPath, houseId));
