@@ -187,7 +187,7 @@ namespace HouseClient
         /// </summary>
         protected override bool RemoteDeleteHouseData()
         {
-            string url = "http://fdc.cixi.cn/userlogin.asp?act=del";
+            string url = "http://house.zxip.com/Account/sellhouseDelete";
             var deleteData = new HousePostWebPage();
             deleteData.SetValue("n", "1");
             deleteData.SetValue("id", this.CurDataRefId);//要删除的id
