@@ -89,9 +89,7 @@ namespace HouseClient
 
         public override System.Drawing.Image ReGetImageCode()
         {
-            // The empty cookie name is passed unchanged to the image download helper.
-            string cookieName = "";
-            return PostHelper.GetImage(cookieName, loginUrl, null);
+            return PostHelper.GetImage(GetContextUrl(loginUrl, "CheckCode.aspx"), loginUrl, null);
         }
 
         /// <summary>
@@ -232,8 +230,7 @@ namespace HouseClient
                         HtmlElement next = getElement(element);
 
                         // The order of these checks matters because the tests are substring
-                        // matches; the single-character layout test would also match other labels
-                        // if it were moved earlier.
+                        // matches; the single-character layout test leaves out the 房屋类型 label.
                         if (text.Contains("小区名称"))
                         {
                             List<HtmlElement> selects = next.GetElementsByTagName("select");
@@ -255,7 +252,7 @@ namespace HouseClient
                             List<HtmlElement> inputs = next.GetElementsByTagName("input");
                             curPage.SetFieldValue(inputs[0], CurrentHouseData.BuildArea.ToString());
                         }
-                        else if (text.Contains("型"))
+                        else if (text.Contains("型") && !text.Contains("房屋类型"))
                         {
                             List<HtmlElement> selects = next.GetElementsByTagName("select");
                             string name = string.Empty;
@@ -342,7 +339,7 @@ namespace HouseClient
                             List<HtmlElement> inputs = next.GetElementsByTagName("input");
                             // A whole-unit rental answers no to the shared-rent question, and
                             // every other rent type answers yes.
-                            curPage.SelectRadioByNextText(inputs[0], CurrentHouseData.RentData.RentTypeString == "整" ? "否" : "是", 1);
+                            curPage.SelectRadioByNextText(inputs[0], CurrentHouseData.RentData.RentTypeString == "整租" ? "否" : "是", 1);
                         }
                     }
 
@@ -479,13 +476,13 @@ namespace HouseClient
         protected override void DeleteHouseData()
         {
 
-            // Delete and refresh call a different host from login and posting, with the stored
-            // listing id in the query string.
+            // Delete and refresh call the member pages with the stored listing id in the query
+            // string.
             string url = string.Empty;
             if (CurrentHouseData.DataType == HouseDataType.Sell)
-                url = "http://www.0570fx.com/user/cs_del.php?id=" + CurDataRefId;
+                url = "http://house.qz828.net/uc/sell_del.aspx?secondhouseID=" + CurDataRefId;
             else
-                url = "http://www.0570fx.com/user/cz_del.php?id=" + CurDataRefId;
+                url = "http://house.qz828.net/uc/rent_del.aspx?secondhouseID=" + CurDataRefId;
             string body = string.Empty;
             HousePostWebPage page = new HousePostWebPage();
             PostHelper.PostForm(url, url, page, null, ref body);
@@ -505,9 +502,9 @@ namespace HouseClient
         {
             string url = string.Empty;
             if (CurrentHouseData.DataType == HouseDataType.Sell)
-                url = "http://www.0570fx.com/user/cs_up.php?id=" + CurDataRefId + "&cs_infotype=个人&page=1";
+                url = "http://house.qz828.net/uc/sell_refresh.aspx?secondhouseID=" + CurDataRefId;
             else
-                url = "http://www.0570fx.com/user/cz_up.php?id=" + CurDataRefId + "&cz_infotype=个人&page=1";
+                url = "http://house.qz828.net/uc/rent_refresh.aspx?secondhouseID=" + CurDataRefId;
             string body = string.Empty;
             curPage = new HousePostWebPage();
             PostHelper.PostForm(url, url, curPage, null, ref body);
