@@ -77,7 +77,7 @@ namespace Nortaza
             foreach (HousePostStatus status in poster.Statuses)
                 Console.WriteLine(status.Success ? "OK " + status.RemoteId + " " + status.Message : "FAIL " + status.Message);
             if (!finished)
-                Console.WriteLine("FAIL the site class stopped before the last listing");
+                Console.WriteLine("FAIL the site class stopped before it finished");
             return finished && poster.Statuses.Count == listings.Count && poster.Statuses.All(s => s.Success) ? 0 : 1;
         }
     }

@@ -118,10 +118,7 @@ namespace HouseClient
 
         protected virtual void DeleteHouseData()
         {
-            if (RemoteDeleteHouseData())
-                ItemPostStop(HousePostStatus.Create(true, "删除成功", string.Empty));
-            else
-                PostNext("删除失败");
+            PostNext("该网站不支持删除");
         }
 
         protected virtual bool RemoteDeleteHouseData()
