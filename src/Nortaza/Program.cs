@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -45,17 +46,33 @@ namespace Nortaza
                 listings = listings.Take(ids.Count).ToList();
 
             HousePostBase poster = (HousePostBase)Activator.CreateInstance(site);
-            poster.UserInputImageCode = captcha =>
-            {
-                if (captcha.Image != null)
-                    captcha.Image.Save("captcha.png", ImageFormat.Png);
-                Console.WriteLine(captcha.Prompt + ": " + Path.GetFullPath("captcha.png"));
-                string code = Console.ReadLine();
-                if (code != null)
-                    poster.InputImageCodeCallback(code.Trim(), (success, message) => { if (!success) Console.WriteLine(message); });
-            };
             bool finished = false;
             string loginError = null;
+            // A wrong code is answered with false and the site's message; while the run goes on,
+            // the code is asked again with a new image.
+            poster.UserInputImageCode = captcha =>
+            {
+                Image image = captcha.Image;
+                bool wrong;
+                do
+                {
+                    if (image != null)
+                        image.Save("captcha.png", ImageFormat.Png);
+                    Console.WriteLine(captcha.Prompt + ": " + Path.GetFullPath("captcha.png"));
+                    string code = Console.ReadLine();
+                    if (code == null)
+                        return;
+                    wrong = false;
+                    poster.InputImageCodeCallback(code.Trim(), (success, message) =>
+                    {
+                        if (!success)
+                            Console.WriteLine(message);
+                        wrong = !success;
+                    });
+                    if (wrong && !finished)
+                        poster.ReGetImageCode(newImage => image = newImage);
+                } while (wrong && !finished);
+            };
             poster.Start(new SiteUser { UserName = args[1], Password = args[2] }, action, listings, ids, (login, message, statuses) =>
             {
                 finished = true;
