@@ -53,8 +53,7 @@ namespace Nortaza
             poster.UserInputImageCode = captcha =>
             {
                 Image image = captcha.Image;
-                bool wrong;
-                do
+                while (true)
                 {
                     if (image != null)
                         image.Save("captcha.png", ImageFormat.Png);
@@ -62,16 +61,17 @@ namespace Nortaza
                     string code = Console.ReadLine();
                     if (code == null)
                         return;
-                    wrong = false;
+                    bool wrong = false;
                     poster.InputImageCodeCallback(code.Trim(), (success, message) =>
                     {
                         if (!success)
                             Console.WriteLine(message);
                         wrong = !success;
                     });
-                    if (wrong && !finished)
-                        poster.ReGetImageCode(newImage => image = newImage);
-                } while (wrong && !finished);
+                    if (!wrong || finished)
+                        return;
+                    poster.ReGetImageCode(newImage => image = newImage);
+                }
             };
             poster.Start(new SiteUser { UserName = args[1], Password = args[2] }, action, listings, ids, (login, message, statuses) =>
             {
