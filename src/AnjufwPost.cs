@@ -503,9 +503,9 @@ namespace HouseClient
             string url = GetContextUrl(CurUrl, "eshouse_del.asp");
             string body = null;
             PostHelper.PostForm(url, CurUrl, curPage, null, ref body);
-            // Only the delete success marker counts as success. Any other body goes to
+            // Only the delete success marker counts as success. Any other body, or none, goes to
             // GetErrorMessage.
-            if (body.Contains("房源成功"))
+            if (body != null && body.Contains("房源成功"))
             {
                 ItemPostStop(HousePostStatus.Create(true, string.Empty, string.Empty));
             }

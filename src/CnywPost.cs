@@ -448,7 +448,7 @@ namespace HouseClient
             string html = null;
             // Posted as multipart data, because the form may carry the cover photo file.
             PostHelper.UploadData(posturl, CurUrl, curPage, null, ref html);
-            // An empty reply reports nothing, so the item is neither stopped nor advanced here.
+            // An empty reply closes the captcha dialog and fails the item as a network error.
             if (!string.IsNullOrEmpty(html))
             {
                 // Either the publish-success text or the mail-notice text counts as a successful
@@ -495,6 +495,15 @@ namespace HouseClient
                     }
                     PostNext(errMsg);
                 }
+            }
+            else
+            {
+                if (InputImageCodeCallbackHandler != null)
+                {
+                    InputImageCodeCallbackHandler(true, string.Empty);
+                    InputImageCodeCallbackHandler = null;
+                }
+                PostNext("请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
 

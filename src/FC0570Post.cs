@@ -415,7 +415,7 @@ namespace HouseClient
             String posturl = GetContextUrl(CurUrl, curPage.Form.GetAttributeString("action", string.Empty));
             string postBody = null;
             PostHelper.PostForm(posturl, CurUrl, curPage, null, ref postBody);
-            // An empty response reports nothing. No callback is fired and PostNext is not called.
+            // An empty response closes the captcha dialog and fails the item as a network error.
             if (!string.IsNullOrEmpty(postBody))
             {
                 // Either page text counts as a successful post.
@@ -463,6 +463,15 @@ namespace HouseClient
                     }
                     PostNext(errMsg);
                 }
+            }
+            else
+            {
+                if (InputImageCodeCallbackHandler != null)
+                {
+                    InputImageCodeCallbackHandler(true, string.Empty);
+                    InputImageCodeCallbackHandler = null;
+                }
+                PostNext("请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
         private string GetErrorMessage(string body, string flag)

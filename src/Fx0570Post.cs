@@ -75,7 +75,7 @@ namespace HouseClient
                 // These image-button coordinates are sent as if the submit image had been clicked,
                 // because the login script expects them to be present.
                 curPage.SetValue("imageField1.x","117");
-                curPage.SetValue("imageField1.y,","21");
+                curPage.SetValue("imageField1.y","21");
                 // A captcha is requested only when the form actually has a TextBCheckCode field.
                 // Otherwise login goes straight ahead with an empty code.
                 if(curPage.GetFieldByName("TextBCheckCode") != null)
@@ -533,9 +533,9 @@ namespace HouseClient
                         else
                         {
                             string msg = GetErrorMessage(body, "SubmitPost:");
-                            // When the response contains "body", the raw response replaces the
-                            // parsed message.
-                            if (body.IndexOf("body") > -1)
+                            // When no message could be parsed and the response contains "body",
+                            // the raw response is shown.
+                            if (msg == StringResource.FormError && body.IndexOf("body") > -1)
                                 msg = body;
                             if (this.InputImageCodeCallbackHandler != null)
                             {

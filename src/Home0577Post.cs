@@ -24,6 +24,7 @@ namespace HouseClient
 		private Hashtable areaHashTable = null;
 		private bool isRePost = false;
 		private string oldImageCode = null;
+		private string uploadedUuid = null;
 		private int autoLoginCount = 0;
 
 		public Home0577Post()
@@ -514,14 +515,16 @@ namespace HouseClient
 
 			TextField outerFiled = new TextField("House[hidden]", "0");
 			curPage.AddField(outerFiled);
-			// Photos are uploaded only when the form has a floor-plan section. Each upload is tied
-			// to the listing through the form's House_uuid and the PHPSESSID found in the page
-			// script, so these must be read from the same page the form came from.
-			if (body.Contains("房源户型图"))
+			// Photos are uploaded only when the form has a floor-plan section, once for each
+			// House_uuid. Each upload is tied to the listing through the form's House_uuid and the
+			// PHPSESSID found in the page script, so these must be read from the same page the
+			// form came from.
+			if (body.Contains("房源户型图") && curPage.GetFieldById("House_uuid").FieldValue != uploadedUuid)
 			{
 				string PHPSESSID = string.Empty;
 				CrawlHelper.TrySubString(body, "PHPSESSID':'", "'", ref PHPSESSID);
 				string parentUUID = curPage.GetFieldById("House_uuid").FieldValue;
+				uploadedUuid = parentUUID;
 				List<HouseImage> thumbImages = CurrentHouseData.AllImages;
 				// The site accepts at most 15 images, so only the first 15 are sent and any others
 				// are silently skipped.
@@ -605,6 +608,11 @@ namespace HouseClient
 			else CurUrl = rentUrl;
 
 			string addHtml = PostHelper.DownloadString(CurUrl, CurUrl);
+			if (addHtml == null)
+			{
+				PostNext("请确认网络连接是否正确，并且检查服务是否打开");
+				return;
+			}
 			// The simple back end lacks the full form, so the version is toggled and the page
 			// reloaded before the form is checked.
 			if (addHtml.Contains("当前是简单版后台"))
@@ -724,6 +732,13 @@ namespace HouseClient
 						WriteForm(body);
 						InputImageCodeCallbackHandler(false, errMsg);
 						InputImageCodeCallbackHandler = null;
+					}
+					else if (errMsg.Contains("验证码"))
+					{
+						// A code kept from an earlier listing that the site no longer takes: the
+						// user is asked for a new one.
+						WriteForm(body);
+						UserInputImageCode.Invoke(new InputImageCodeArgs(this, ReGetImageCode(), "请输入发布验证码"));
 					}
 					else if (errMsg.Contains("屏蔽的关键词") && !isRePost)
 					{

@@ -395,7 +395,7 @@ namespace HouseClient
                     }
                     else
                     {
-                        if (string.IsNullOrEmpty(body))
+                        if (string.IsNullOrEmpty(error))
                         {
                             foreach (var elem in doc.GetElementsByTagName("li"))
                             {
@@ -559,7 +559,7 @@ namespace HouseClient
                     // A successful response is expected to be JSON with error "0" and an info
                     // array whose first item has a url. Only that url is kept.
                     var houseImage = JSON.JsonDecode(body) as Hashtable;
-                    var res = houseImage["error"].ToString();
+                    var res = houseImage == null ? null : houseImage["error"].ToString();
                     if (res == "0")
                     {
                         var info = houseImage["info"] as ArrayList;

@@ -78,7 +78,7 @@ namespace HouseClient
                 curPage.SetValue("savetime", "0");
 
                 curPage.SetValue("imageField1.x", "117");
-                curPage.SetValue("imageField1.y,", "21");
+                curPage.SetValue("imageField1.y", "21");
 
                 // The user is asked for a captcha only when the login form has a TextBCheckCode
                 // field. Otherwise login is submitted at once.
@@ -135,12 +135,12 @@ namespace HouseClient
             string url = GetContextUrl(loginUrl, @"checklogin.php");
             string body = string.Empty;
 
-			// Redirects are off so that PostHelper.Url shows the redirect target instead of the
-			// followed page. Login counts as successful if the body has the member-centre heading
-			// or the target is "index.php".
+			// Redirects are off for the login post alone, so that PostHelper.Url shows the redirect
+			// target instead of the followed page. Login counts as successful if the body has the
+			// member-centre heading or the target is "index.php".
 			PostHelper.BrowseModel.Redirect = false;
 			PostHelper.PostForm(url, loginUrl, curPage, null, ref body);
-			PostHelper.BrowseModel.Redirect = false;
+			PostHelper.BrowseModel.Redirect = true;
             if (body.Contains(@"会员中心首页") || PostHelper.Url == "index.php")
             {
                 // The cookie copy runs only in the redirect case, because only then do the
@@ -600,9 +600,9 @@ namespace HouseClient
                 else
                 {
                     var errorMsg = GetErrorMessage(body, @"SubmitPost:");
-                    // Any response containing "body" replaces the parsed message with the whole
-                    // response text.
-                    if (body.IndexOf(@"body") > -1)
+                    // When no message could be parsed, a response containing "body" is shown as
+                    // the whole response text.
+                    if (errorMsg == StringResource.FormError && body.IndexOf(@"body") > -1)
                         errorMsg = body;
                     if (InputImageCodeCallbackHandler != null)
                     {

@@ -423,7 +423,7 @@ namespace HouseClient
                     string curTmpUrl = null;
                     if (CrawlHelper.TrySubString(body, "location.href = '", "'", ref curTmpUrl))
                     {
-                        error = PostHelper.DownloadString(GetContextUrl(CurUrl, curTmpUrl));
+                        error = GetErrorMsg(PostHelper.DownloadString(GetContextUrl(CurUrl, curTmpUrl)), "SubmitPost:", true);
                     }
                     if (error.Contains("验证码") && InputImageCodeCallbackHandler != null)
                     {

@@ -364,7 +364,7 @@ namespace HouseClient
                 string uploadbody = PostHelper.DownloadString(uploadUrl);
 
 
-                if (!string.IsNullOrEmpty(body))
+                if (!string.IsNullOrEmpty(uploadbody))
                 {
                     string imgList = "";
                     HousePostWebPage uploadCurPage = HousePostWebPage.Create(uploadbody);

@@ -276,9 +276,8 @@ namespace HouseClient
             curPage.SetValue("housecode", imgCode);
            }
            string mpostUrl;
-         // The form action is appended straight onto the posting page URL, not resolved with
-         // GetContextUrl as in the login.
-         mpostUrl= CurUrl+curPage.Form.GetAttributeString("action", string.Empty);
+         // The form action is resolved against the posting page URL, as in the login.
+         mpostUrl= GetContextUrl(CurUrl, curPage.Form.GetAttributeString("action", string.Empty));
          string localbody=null;
       PostHelper.PostForm(mpostUrl, CurUrl, curPage, null, ref localbody);
          if (!string.IsNullOrEmpty(localbody))
@@ -345,6 +344,15 @@ namespace HouseClient
                 }
             
         }
+         else
+         {
+             if (InputImageCodeCallbackHandler != null)
+             {
+                 InputImageCodeCallbackHandler(true, string.Empty);
+                 InputImageCodeCallbackHandler = null;
+             }
+             PostNext("请确认网络连接是否正确，并且检查服务是否打开");
+         }
       
        }
 

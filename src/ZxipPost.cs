@@ -182,8 +182,8 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// Posts a delete form for CurDataRefId. The result is not checked: the response body is
-        /// ignored and true is always returned.
+        /// Posts a delete form for CurDataRefId. True only when the site answers that it was
+        /// deleted.
         /// </summary>
         protected override bool RemoteDeleteHouseData()
         {
@@ -196,16 +196,16 @@ namespace HouseClient
 
             string body = null;
             this.PostHelper.PostForm(url, this.CurUrl, deleteData, null, ref body);
-            return true;
+            return body != null && body.Contains("删除成功");
         }
 
         protected override void DeleteHouseData()
         {
-            // The delete result is not checked, so the item is always reported as a success with
-            // an empty url and refId.
-            this.RemoteDeleteHouseData();
-
-            this.ItemPostStop(HousePostStatus.Create(true, string.Empty, string.Empty));
+            // A success is reported with an empty url and refId.
+            if (this.RemoteDeleteHouseData())
+                this.ItemPostStop(HousePostStatus.Create(true, string.Empty, string.Empty));
+            else
+                this.PostNext("删除失败");
         }
 
         /// <summary>

@@ -136,15 +136,16 @@ namespace HouseClient
             page.SetValue("Submit", "删除");
             string body = null;
             PostHelper.PostForm(url, CurUrl, page, null, ref body);
-            // Always returns true; the delete response is not inspected.
-            return true;
+            // Only the site's delete success message counts as deleted.
+            return body != null && body.Contains("删除成功");
         }
 
         protected override void DeleteHouseData()
         {
-            RemoteDeleteHouseData();
-            // Deletion is always reported as succeeded, whatever the server answered.
-            ItemPostStop(HousePostStatus.Create(true, string.Empty, string.Empty));
+            if (RemoteDeleteHouseData())
+                ItemPostStop(HousePostStatus.Create(true, string.Empty, string.Empty));
+            else
+                PostNext("删除失败");
         }
 
         protected override void PostHouseData()

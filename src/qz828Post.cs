@@ -454,9 +454,9 @@ namespace HouseClient
                 else
                 {
                     string error = GetErrorMessage(body, "SubmitPost:");
-                    // If the response contains "body" at all, the raw page replaces the extracted
-                    // message.
-                    if (body.IndexOf("body")>-1)
+                    // If no message could be extracted and the response contains "body", the raw
+                    // page is shown.
+                    if (error == StringResource.FormError && body.IndexOf("body")>-1)
                         error = body;
                     if (InputImageCodeCallbackHandler != null)
                     {

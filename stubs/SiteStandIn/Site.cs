@@ -12,6 +12,8 @@ namespace SiteStandIn
     public abstract class Site
     {
         private readonly Random _random = new Random();
+        private string _failPath;
+        private string _failPage;
 
         protected Site()
         {
@@ -46,6 +48,26 @@ namespace SiteStandIn
         public string LastCaptcha { get; private set; }
 
         public abstract Response Serve(Request request);
+
+        /// <summary>
+        /// Called by a test: the next request to the path and query fails as on a broken site, with
+        /// errorPage as a server error, or with no answer at all (the connection closed) when it is null.
+        /// </summary>
+        public void FailNext(string pathAndQuery, string errorPage = null)
+        {
+            _failPath = pathAndQuery;
+            _failPage = errorPage;
+        }
+
+        /// <summary>Whether the request to url is the one to fail; errorPage is then its page, or null for none.</summary>
+        internal bool Fails(Uri url, out string errorPage)
+        {
+            errorPage = _failPage;
+            if (!string.Equals(_failPath, url.PathAndQuery, StringComparison.OrdinalIgnoreCase))
+                return false;
+            _failPath = null;
+            return true;
+        }
 
         protected bool IsAccount(string user, string password)
         {

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 
 namespace SiteStandIn
@@ -74,10 +76,23 @@ namespace SiteStandIn
             {
                 lock (site)
                 {
-                    Request request = new Request(context.Request, site);
-                    response = site.Serve(request);
-                    if (request.NewSessionId != null)
-                        response.Headers.Add(new KeyValuePair<string, string>("Set-Cookie", site.SessionCookie + "=" + request.NewSessionId + "; path=/"));
+                    string errorPage;
+                    if (site.Fails(context.Request.Url, out errorPage))
+                    {
+                        if (errorPage == null)
+                        {
+                            Drop(context);
+                            return;
+                        }
+                        response = new Response { Status = 500, ContentType = "text/html; charset=" + site.Encoding.WebName, Body = site.Encoding.GetBytes(errorPage) };
+                    }
+                    else
+                    {
+                        Request request = new Request(context.Request, site);
+                        response = site.Serve(request);
+                        if (request.NewSessionId != null)
+                            response.Headers.Add(new KeyValuePair<string, string>("Set-Cookie", site.SessionCookie + "=" + request.NewSessionId + "; path=/"));
+                    }
                 }
             }
             try
@@ -93,6 +108,17 @@ namespace SiteStandIn
             catch (HttpListenerException)
             {
             }
+        }
+
+        /// <summary>
+        /// Closes the request's connection with no answer. HttpListener has no call for it (Mono's
+        /// Abort still answers an empty 200), so the socket of Mono's connection is closed.
+        /// </summary>
+        private static void Drop(HttpListenerContext context)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object connection = typeof(HttpListenerContext).GetProperty("Connection", flags).GetValue(context);
+            ((Socket)connection.GetType().GetField("sock", flags).GetValue(connection)).Close();
         }
     }
 }

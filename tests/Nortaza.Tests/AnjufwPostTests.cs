@@ -86,6 +86,17 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ADeleteThatGetsNoAnswerFails()
+        {
+            _site.FailNext("/member/eshouse_del.asp");
+
+            RunResult run = StandIn.Run<AnjufwSite>(new AnjufwPost(), HousePostAction.Delete, StandIn.Listings().Take(1).ToList(), new List<string> { "999999" });
+
+            Assert.True(run.Finished);
+            Assert.Equal(StringResource.FormError, run.Statuses.Single().Message);
+        }
+
+        [Fact]
         public void ChecksTheLogin()
         {
             AnjufwPost poster = new AnjufwPost();

@@ -69,6 +69,14 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ADeleteTheSiteRefusesFails()
+        {
+            RunResult run = StandIn.Run<CixiSite>(new CixiPost(), HousePostAction.Delete, StandIn.Listings().Take(1).ToList(), new List<string> { "999999" });
+
+            Assert.False(run.Statuses.Single().Success);
+        }
+
+        [Fact]
         public void ChecksTheLogin()
         {
             CixiPost poster = new CixiPost();

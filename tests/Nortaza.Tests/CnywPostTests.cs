@@ -68,6 +68,17 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ASubmitThatGetsNoAnswerFailsAndTheRunGoesOn()
+        {
+            _site.FailNext("/user.php?ac=sell_save");
+
+            RunResult run = StandIn.Run<CnywSite>(new CnywPost(), HousePostAction.Post, StandIn.Listings().Take(1).ToList());
+
+            Assert.True(run.Finished);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", run.Statuses.Single().Message);
+        }
+
+        [Fact]
         public void RefreshesTheSeededSaleAndRentByTheirKind()
         {
             Listing sale = _site.Store.Add(true, new NameValueCollection { { "title", "sale" } });

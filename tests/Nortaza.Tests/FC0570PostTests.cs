@@ -73,6 +73,17 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ASubmitThatGetsNoAnswerFailsAndTheRunGoesOn()
+        {
+            _site.FailNext("/myoffice/housescssave.asp");
+
+            RunResult run = StandIn.Run<FC0570Site>(new FC0570Post(), HousePostAction.Post, StandIn.Listings().Take(1).ToList());
+
+            Assert.True(run.Finished);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", run.Statuses.Single().Message);
+        }
+
+        [Fact]
         public void RefreshesASeededListing()
         {
             Listing listing = _site.Store.Add(true, new NameValueCollection { { "housesbh", "S1001" } });

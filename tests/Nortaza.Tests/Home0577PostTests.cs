@@ -20,6 +20,8 @@ namespace Nortaza.Tests
             RunResult run = StandIn.Run<Home0577Site>(new Home0577Post(), HousePostAction.Post, listings);
 
             Assert.True(run.LoggedIn);
+            // The code typed for the sale is spent: the rent asks a new one.
+            Assert.Equal(new[] { "OK", "OK", "OK" }, run.CaptchaAnswers);
             Assert.Equal(2, run.Statuses.Count);
             Assert.All(run.Statuses, s => Assert.True(s.Success, s.Message));
             Listing sale = _site.Store.Find(run.Statuses[0].RemoteId);
@@ -126,6 +128,17 @@ namespace Nortaza.Tests
             Assert.Equal(new[] { "验证码不正确。" }, run.CaptchaAnswers);
             Assert.False(run.Finished);
             Assert.Empty(run.Statuses);
+        }
+
+        [Fact]
+        public void AFormPageThatGetsNoAnswerFailsTheListing()
+        {
+            _site.FailNext("/house/create.html?hasEstate=1");
+
+            RunResult run = StandIn.Run<Home0577Site>(new Home0577Post(), HousePostAction.Post, StandIn.Listings().Take(1).ToList());
+
+            Assert.True(run.Finished);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", run.Statuses.Single().Message);
         }
 
         [Fact]

@@ -64,6 +64,17 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void AnImageUploadAnsweredByAnErrorPageIsSkipped()
+        {
+            _site.FailNext("/SWFupload/upload.ashx", "<html><body><h1>Server Error in '/' Application.</h1></body></html>");
+
+            RunResult run = StandIn.Run<QuZhouWangSite>(new QuZhouWangPost(), HousePostAction.Post, StandIn.Listings().Take(1).ToList());
+
+            Assert.True(run.Statuses.Single().Success, run.Statuses.Single().Message);
+            Assert.Empty(_site.Store.Find(run.Statuses[0].RemoteId).Images);
+        }
+
+        [Fact]
         public void ChecksTheLogin()
         {
             QuZhouWangPost poster = new QuZhouWangPost();

@@ -80,6 +80,18 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ASubmitThatGetsNoAnswerFailsAndTheNextIsPosted()
+        {
+            _site.FailNext("/house/housesend.asp?action=add");
+
+            RunResult run = StandIn.Run<XsrmSite>(new XsrmPost(), HousePostAction.Post, StandIn.Listings());
+
+            Assert.True(run.Finished);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", run.Statuses[0].Message);
+            Assert.True(run.Statuses[1].Success);
+        }
+
+        [Fact]
         public void ChecksTheLogin()
         {
             XsrmPost poster = new XsrmPost();

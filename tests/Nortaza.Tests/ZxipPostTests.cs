@@ -80,6 +80,14 @@ namespace Nortaza.Tests
         }
 
         [Fact]
+        public void ADeleteTheSiteRefusesFails()
+        {
+            RunResult run = StandIn.Run<ZxipSite>(new ZxipPost(), HousePostAction.Delete, StandIn.Listings().Take(1).ToList(), new List<string> { "999999" });
+
+            Assert.False(run.Statuses.Single().Success);
+        }
+
+        [Fact]
         public void ChecksTheLogin()
         {
             ZxipPost poster = new ZxipPost();

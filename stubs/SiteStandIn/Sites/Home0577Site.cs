@@ -193,8 +193,11 @@ namespace SiteStandIn
                 "House[street_id]=所属街道", "House[address]=详细地址", "House[area]=建筑面积", "HouseDetail[title]=描述标题", "HouseDetail[content]=房源描述" };
             required.AddRange(sell ? new[] { "House[price]=总价" } : new[] { "House[rent_price]=租价", "House[rent_type]=租赁方式" });
             List<string> errors = required.Select(r => r.Split('=')).Where(r => string.IsNullOrEmpty(fields[r[0]])).Select(r => r[1] + "不能为空白。").ToList();
+            // The site's captcha takes a code once: a code that passed is spent.
             if (!IsCaptcha(request, fields["House[verifyCode]"], "postcaptcha"))
                 errors.Add("验证码不正确。");
+            else
+                request.Session.Remove("postcaptcha");
             if (errors.Count > 0)
                 return FormPage(request, hasEstate, errors);
             string uuid = fields["House[uuid]"] ?? string.Empty;

@@ -77,7 +77,7 @@ namespace SiteStandIn
                 + "<form name=\"logout\" action=\"/user/logout.asp\"><input type=\"submit\" value=\"退出\" /></form>"
                 + "<form name=\"vote\" action=\"/vote.asp\">" + Input("voteid", "3", "hidden") + "</form>"
                 + "<form name=\"jump\" action=\"/house/list.asp\">" + Select("classid", "1=二手房产", "2=出租房屋", "3=店铺厂房") + "</form>"
-                + "<form name=\"housesend\" method=\"post\" action=\"?action=add\"><table>");
+                + "<form name=\"housesend\" method=\"post\" action=\"housesend.asp?action=add\"><table>");
             html.Append(Row("信息分类：", string.Concat(new[] { "二手房产", "出租房屋", "店铺厂房", "求购求租" }.Select((t, i) => Input("classid", (i + 1).ToString(), "radio") + t + " "))));
             html.Append(Row("信息类型：", string.Concat(new[] { "出售", "出租", "求购", "求租" }.Select(t => Input("infotype", t + "信息", "radio") + t + " "))));
             html.Append(Row4("小区名称：", Input("xqname") + Select("xqlist", "=选择小区", "金色家园", "阳光花园", "丹城花园", "石浦新村"),
