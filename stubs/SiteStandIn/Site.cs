@@ -59,13 +59,18 @@ namespace SiteStandIn
             _failPage = errorPage;
         }
 
-        /// <summary>Whether the request to url is the one to fail; errorPage is then its page, or null for none.</summary>
-        internal bool Fails(Uri url, out string errorPage)
+        /// <summary>Whether the request to url is the one to fail; answer is then its error page, or null for none.</summary>
+        internal bool Fails(Uri url, out Response answer)
         {
-            errorPage = _failPage;
+            answer = null;
             if (!string.Equals(_failPath, url.PathAndQuery, StringComparison.OrdinalIgnoreCase))
                 return false;
             _failPath = null;
+            if (_failPage != null)
+            {
+                answer = Page(_failPage);
+                answer.Status = 500;
+            }
             return true;
         }
 

@@ -76,15 +76,13 @@ namespace SiteStandIn
             {
                 lock (site)
                 {
-                    string errorPage;
-                    if (site.Fails(context.Request.Url, out errorPage))
+                    if (site.Fails(context.Request.Url, out response))
                     {
-                        if (errorPage == null)
+                        if (response == null)
                         {
                             Drop(context);
                             return;
                         }
-                        response = new Response { Status = 500, ContentType = "text/html; charset=" + site.Encoding.WebName, Body = site.Encoding.GetBytes(errorPage) };
                     }
                     else
                     {
