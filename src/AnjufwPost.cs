@@ -544,11 +544,11 @@ namespace HouseClient
         }
 
         //获取错误信息
-        private string GetErrorMessage(string body,string flag)
+        private string GetErrorMessage(string body,string tag)
         {
             string text = null;
             // Every failure body is logged in full before a message is extracted.
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
             // The message sources are tried in order: an alert in single quotes, an alert in
             // double quotes, the text between >> and <br/>, and the first span with class bt. If
             // all of them are empty, the generic form error is used.

@@ -512,10 +512,10 @@ namespace HouseClient
         /// used as it is, then the text of list items containing a full-width "！", each one
         /// preceded by " ，".
         /// </summary>
-        private string GetErrorMessage(string body,string flag)
+        private string GetErrorMessage(string body,string tag)
         {
             string errMsg = null;
-            LogManager.Error(Tag + flag+":" + body);
+            LogManager.Error(Tag + tag+":" + body);
             CrawlHelper.TrySubString(body, "alert('", "'", ref errMsg);
             if(string.IsNullOrEmpty(errMsg))
                 CrawlHelper.TrySubString(body, "alert(\"", "\"",ref errMsg);

@@ -474,10 +474,10 @@ namespace HouseClient
                 PostNext("请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string msg = null;
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
             CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
             {

@@ -453,10 +453,10 @@ namespace HouseClient
         /// 50 characters. After that it uses the text of the first table row after the "操作失败" row.
         /// FormError is the final fallback.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string msg = null;
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
             CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
             {

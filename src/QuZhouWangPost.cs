@@ -366,7 +366,7 @@ namespace HouseClient
         /// 50 characters, the text of the first div, and finally the generic FormError. The raw
         /// body is always logged.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string error = null;
 
@@ -377,7 +377,7 @@ namespace HouseClient
                 error = errorElem.Text.Trim();
             }
 
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
 
             if (string.IsNullOrEmpty(error))
             {

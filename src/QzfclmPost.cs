@@ -515,10 +515,10 @@ namespace HouseClient
         /// with "系统消息" removed. StringResource.FormError is used as the last resort. The full body
         /// is always logged.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string errorMsg = null;
-            LogManager.Error(Tag + flag + @":" + body);
+            LogManager.Error(Tag + tag + @":" + body);
             CrawlHelper.TrySubString(body, @"alert('", "'", ref errorMsg);
 
             if (string.IsNullOrEmpty(errorMsg))

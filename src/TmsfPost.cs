@@ -469,10 +469,10 @@ namespace HouseClient
             }
         }
 
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             String errMsg = null;
-            LogManager.Error(Tag + flag+ ":" + body); // "SubmitPost:"
+            LogManager.Error(Tag + tag+ ":" + body); // "SubmitPost:"
             CrawlHelper.TrySubString(body, "alert('", "'", ref errMsg);
             if (string.IsNullOrEmpty(errMsg))
             {

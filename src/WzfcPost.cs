@@ -131,10 +131,10 @@ namespace HouseClient
         /// double-quoted alert, then an errorMessage span. If none is found, a generic form error
         /// is returned. The full body is always logged first.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string errmsg = null;
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
 
             if (string.IsNullOrEmpty(errmsg))
             {

@@ -393,10 +393,10 @@ namespace HouseClient
        private void SubmitLogin(string imgCode)
        {
        }
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string errorMsg = null;
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
             CrawlHelper.TrySubString(body, "alert('", "'", ref errorMsg);
             if (string.IsNullOrEmpty(errorMsg))
             {

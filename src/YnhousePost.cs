@@ -150,11 +150,11 @@ namespace HouseClient
         /// the first span with class "errorMessage"; if none is found the generic form error is
         /// used. The full body is logged first, every time.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string msg = null;
 
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
             CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
             if (string.IsNullOrEmpty(msg))
             {

@@ -107,10 +107,10 @@ namespace HouseClient
         /// <summary>
         /// 提取错误信息
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string errorMessage = null;
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
 
             CrawlHelper.TrySubString(body, "alert('", "'", ref errorMessage);
 

@@ -58,11 +58,11 @@ namespace HouseClient
             }
 
         }
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string error = null;
 
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
 
             CrawlHelper.TrySubString(body, "alert('", "'", ref error);
             if (string.IsNullOrEmpty(error))

@@ -371,11 +371,11 @@ namespace HouseClient
         /// After the alert and success-font patterns, it takes the table row after the one
         /// containing "operation failed"; a body under 50 characters is used as the message itself.
         /// </summary>
-        private string GetErrorMessage(string body, string flag)
+        private string GetErrorMessage(string body, string tag)
         {
             string error = null;
 
-            LogManager.Error(Tag + flag + ":" + body);
+            LogManager.Error(Tag + tag + ":" + body);
 
             CrawlHelper.TrySubString(body, "alert('", "'", ref error);
             if (string.IsNullOrEmpty(error))
