@@ -388,17 +388,17 @@ namespace HouseClient
                      }
                     string pubId = null;
                     string refreshUrl = null;
-                    string id=null;
+                    string listUrl=null;
                     // The listing page address is taken from a script redirect in the response.
                     // When none is found, the manage page for the listing's sell or rent type is
                     // used.
-                    CrawlHelper.TrySubString(body, "on.href='", "'", ref id);
-                    if (string.IsNullOrEmpty(id))
+                    CrawlHelper.TrySubString(body, "on.href='", "'", ref listUrl);
+                    if (string.IsNullOrEmpty(listUrl))
                     {
-                        id = CurrentHouseData.DataType == HouseDataType.Sell ? sellManageUrl : rentManageUrl;
+                        listUrl = CurrentHouseData.DataType == HouseDataType.Sell ? sellManageUrl : rentManageUrl;
                     }
-                    id = GetContextUrl(CurUrl, id);
-                    body = PostHelper.DownloadString(id, CurUrl);
+                    listUrl = GetContextUrl(CurUrl, listUrl);
+                    body = PostHelper.DownloadString(listUrl, CurUrl);
                     HtmlDocument doc = HtmlDocument.Create(body);
                     // Links are scanned in document order. A later refresh-style link overwrites
                     // refreshUrl, and the first modify link ends the scan with its id as pubId. If
@@ -478,13 +478,13 @@ namespace HouseClient
         {
             // The function walks back through sibling nodes until one has non-blank text, and
             // returns that text trimmed. It returns null when no earlier sibling has text.
-            HtmlNode oe = e.Previous;
-            if (oe != null)
+            HtmlNode previous = e.Previous;
+            if (previous != null)
             {
-                if (!string.IsNullOrEmpty(oe.NodeText) && !string.IsNullOrEmpty(oe.NodeText.Trim()))
-                    return oe.NodeText.Trim();
+                if (!string.IsNullOrEmpty(previous.NodeText) && !string.IsNullOrEmpty(previous.NodeText.Trim()))
+                    return previous.NodeText.Trim();
                 else
-                    return GetPreviousEle(oe);
+                    return GetPreviousEle(previous);
             }
             return null;
         }
@@ -524,14 +524,14 @@ namespace HouseClient
         {
             foreach (HtmlElement element in list)
             {
-                string ele = GetPreviousEle(element);
-                if (!string.IsNullOrEmpty(ele))
+                string caption = GetPreviousEle(element);
+                if (!string.IsNullOrEmpty(caption))
                 {
                     foreach (string value in values)
                     {
                         if (!string.IsNullOrEmpty(value))
                         {
-                            if (CrawlHelper.ContainsString(value, ele))
+                            if (CrawlHelper.ContainsString(value, caption))
                             {
                                 TextField tf = curPage.GetFieldByHtmlElement(element);
                                 tf.Checked = true;
@@ -546,41 +546,41 @@ namespace HouseClient
         //获取错误信息
         private string GetErrorMessage(string body,string tag)
         {
-            string text = null;
+            string msg = null;
             // Every failure body is logged in full before a message is extracted.
             LogManager.Error(Tag + tag + ":" + body);
             // The message sources are tried in order: an alert in single quotes, an alert in
             // double quotes, the text between >> and <br/>, and the first span with class bt. If
             // all of them are empty, the generic form error is used.
-            CrawlHelper.TrySubString(body, "alert('", "'", ref text);
-            if (string.IsNullOrEmpty(text))
+            CrawlHelper.TrySubString(body, "alert('", "'", ref msg);
+            if (string.IsNullOrEmpty(msg))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref text);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref msg);
             }
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(msg))
             {
-                CrawlHelper.TrySubString(body, ">>", "<br/>", ref text);
+                CrawlHelper.TrySubString(body, ">>", "<br/>", ref msg);
             }
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(msg))
             {
                 HtmlDocument doc = HtmlDocument.Create(body);
                 foreach (HtmlElement span in doc.GetElementsByTagName("span"))
                 {
                     if (span.CssClass == "bt")
                     {
-                        text = span.Text.Trim();
+                        msg = span.Text.Trim();
                         break;
                     }
                 }
 
-                if (string.IsNullOrEmpty(text))
+                if (string.IsNullOrEmpty(msg))
                 {
-                    text = StringResource.FormError;
+                    msg = StringResource.FormError;
                 }
             }
-            return text;
+            return msg;
         }
     }
 }
