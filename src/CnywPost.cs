@@ -30,8 +30,8 @@ namespace HouseClient
             if (!string.IsNullOrEmpty(html))
             {
                 // The login form is the second form on the page.
-                string from = HousePostWebPage.GetFormHtmlByIndex(html, 2);
-                curPage = HousePostWebPage.Create(from);
+                string frmhtml = HousePostWebPage.GetFormHtmlByIndex(html, 2);
+                curPage = HousePostWebPage.Create(frmhtml);
                 curPage.SetValue("username", CurrentSiteUser.UserName);
                 curPage.SetValue("password", CurrentSiteUser.Password);
                 curPage.SetValue("submit", "");
@@ -192,9 +192,9 @@ namespace HouseClient
             // Waits eight seconds before loading the posting form. SubmitPost waits the same again
             // before submitting.
             Thread.Sleep(8000);
-            string flag = CurrentHouseData.SubTypeName;
+            string subTypeName = CurrentHouseData.SubTypeName;
             mangerUrl = "http://house.cnyw.net/user.php?ac=house_main&action=";
-            if (flag == "商铺" || flag == "商铺")
+            if (subTypeName == "商铺" || subTypeName == "商铺")
             {
                 CurUrl = "http://house.cnyw.net/user.php?ac=dianpu_add";
                 // Appends the listing type to the management URL, so the later id lookup in
@@ -202,7 +202,7 @@ namespace HouseClient
                 // posted.
                 mangerUrl += "market";
             }
-            else if (flag == "仓库" || flag == "厂房")
+            else if (subTypeName == "仓库" || subTypeName == "厂房")
             {
                 CurUrl = "http://house.cnyw.net/user.php?ac=cf_add";
                 mangerUrl += "factory";
@@ -226,7 +226,6 @@ namespace HouseClient
                 // The listing form is the second form on the page, as on the login page.
                 string frmhtml = HousePostWebPage.GetFormHtmlByIndex(html, 2);
                 curPage = HousePostWebPage.Create(frmhtml);
-                var mainform = curPage.Form;
                 foreach (var tr in curPage.Form.GetElementsByTagName("tr"))
                 {
                     string fieldname = null;
@@ -241,7 +240,7 @@ namespace HouseClient
                         string selValue = "";
                         // The type radio gets 出售 for sale listings, 求购 when the subtype name is
                         // 求购, and an empty value otherwise.
-                        if (CurrentHouseData.DataType == HouseDataType.Sell) selValue = "出售"; else if (flag == "求购") selValue = "求购";
+                        if (CurrentHouseData.DataType == HouseDataType.Sell) selValue = "出售"; else if (subTypeName == "求购") selValue = "求购";
                         curPage.SelectRadioByNextText(nextChildren[0], selValue, 0);
                     }
                     else if (fieldname.Contains("租赁方式："))
@@ -250,18 +249,18 @@ namespace HouseClient
                         string selValue = CurrentHouseData.RentData.RentTypeString;
                         // Shared rent (合租) is passed through unchanged. Any other rent type
                         // becomes 求租 or 出租.
-                        if (selValue != "合租") { if (flag == "求购") selValue = "求租"; else selValue = "出租"; }
+                        if (selValue != "合租") { if (subTypeName == "求购") selValue = "求租"; else selValue = "出租"; }
                         curPage.SelectRadioByNextText(nextChildren[0], selValue, 0);
                     }
                     else if (fieldname.Contains("选择："))
                     {
                         var nextChildren = tr.GetElementsByTagName("input");                        
-                        curPage.SelectRadioByNextText(nextChildren[0], flag, 1);
+                        curPage.SelectRadioByNextText(nextChildren[0], subTypeName, 1);
                     }
                     else if (fieldname.Contains("房型："))
                     {
                         var nextChildren = tr.GetElementsByTagName("select");
-                        curPage.SetSelectByText(nextChildren[0], flag, 1);
+                        curPage.SetSelectByText(nextChildren[0], subTypeName, 1);
                     }
                     else if (fieldname.Contains("户型："))
                     {
@@ -360,10 +359,10 @@ namespace HouseClient
                     else if (fieldname.Contains("装修程度："))
                     {
                         var nextChildren = tr.GetElementsByTagName("input");
-                        string what = CurrentHouseData.ShortFitmentType;
+                        string fitment = CurrentHouseData.ShortFitmentType;
                         // The fitment radio group is anchored on its second input rather than its
                         // first.
-                        curPage.SelectRadioByNextText(nextChildren[1], what, 0);
+                        curPage.SelectRadioByNextText(nextChildren[1], fitment, 0);
                     }
                     else if (fieldname.Contains("详细说明：") || fieldname.Contains("备注内容："))
                     {
@@ -409,24 +408,24 @@ namespace HouseClient
                         picData["Upload"] = "Submit Query";
                         string uploadUrl = "http://house.cnyw.net/editor/php/upload_json.php?dir=image";
                         var result = UploadImage(houseImage, picData, null, uploadUrl, CurUrl, "imgFile", "application/octet-stream");
-                        string pagePh = string.Empty;
+                        string imgPath = string.Empty;
                         // The upload reply is JSON with escaped slashes; the path is taken between
                         // url":" and the next quote, and the backslashes are stripped. For
                         // example, "url":"\/up\/a.jpg" gives /up/a.jpg. If the reply has no url,
                         // that image is skipped and the listing is still submitted.
-                        if (CrawlHelper.TrySubString(result, "url\":\"", "\"", ref pagePh))
+                        if (CrawlHelper.TrySubString(result, "url\":\"", "\"", ref imgPath))
                         {
-                            pagePh = pagePh.Replace("\\", "");
+                            imgPath = imgPath.Replace("\\", "");
                             TextField imgHidden = curPage.GetFieldByName("fyzp");
                             // The "fyzp" hidden field holds the uploaded paths, each one preceded
                             // by a comma. Two uploads give ",/up/a.jpg,/up/b.jpg".
                             if (imgHidden == null ||string.IsNullOrEmpty(imgHidden.FieldValue))
                             {
-                                curPage.SetValue("fyzp", "," + pagePh);
+                                curPage.SetValue("fyzp", "," + imgPath);
                             }
                             else
                             {
-                                imgHidden.FieldValue += "," + pagePh;
+                                imgHidden.FieldValue += "," + imgPath;
                             }
                         }
                     }
@@ -462,8 +461,7 @@ namespace HouseClient
                     }
 
                     string refid = null;
-                    string gUrl= mangerUrl;
-                    html = PostHelper.DownloadString(gUrl, posturl);
+                    html = PostHelper.DownloadString(mangerUrl, posturl);
                     // On the management list page the listing table is the third form, not the
                     // second form used by the posting and login pages.
                     string frmhtml = HousePostWebPage.GetFormHtmlByIndex(html, 3);
