@@ -153,10 +153,10 @@ namespace HouseClient
                         imageCurPage.AddField(new FileTextField(null, houseImage, "ctl00$ctl00$body$content$txtUpfile1", "image/jpeg"));
                         imageCurPage.SetValue("ctl00$ctl00$body$content$btnUpfile1", "上传");
 
-                    string actionUrl1 = imageCurPage.Form.GetAttributeString("action", string.Empty);
-                    actionUrl1 = GetContextUrl(CurUrl, actionUrl1);
+                    string imageActionUrl = imageCurPage.Form.GetAttributeString("action", string.Empty);
+                    imageActionUrl = GetContextUrl(CurUrl, imageActionUrl);
 
-                    PostHelper.UploadImages(actionUrl1, CurUrl, imageCurPage, null, ref imageBody);
+                    PostHelper.UploadImages(imageActionUrl, CurUrl, imageCurPage, null, ref imageBody);
                     if (!string.IsNullOrEmpty(imageBody))
                     {
                         imageCurPage = HousePostWebPage.Create(imageBody);
@@ -296,9 +296,9 @@ namespace HouseClient
                     else if (title.Contains("楼层："))
                     {
 
-                        List<HtmlElement> inputList = element.GetElementsByTagName("select");
-                        curPage.SetSelectByValue(inputList[0], CurrentHouseData.HouseFloor.ProFloor.ToString(), -1);
-                        curPage.SetSelectByValue(inputList[1], CurrentHouseData.HouseFloor.FloorNum.ToString(), -1);
+                        List<HtmlElement> selectList = element.GetElementsByTagName("select");
+                        curPage.SetSelectByValue(selectList[0], CurrentHouseData.HouseFloor.ProFloor.ToString(), -1);
+                        curPage.SetSelectByValue(selectList[1], CurrentHouseData.HouseFloor.FloorNum.ToString(), -1);
                     }
                     else if (title.Contains("价格："))
                     {
@@ -338,8 +338,8 @@ namespace HouseClient
                     }
                     else if (title.Contains("说明："))
                     {
-                        List<HtmlElement> inputList = element.GetElementsByTagName("textarea");
-                        curPage.SetFieldValue(inputList[0], CrawlHelper.SubString(CurrentHouseData.ContentText, 300));
+                        List<HtmlElement> textareaList = element.GetElementsByTagName("textarea");
+                        curPage.SetFieldValue(textareaList[0], CrawlHelper.SubString(CurrentHouseData.ContentText, 300));
                     }
                 }
 
@@ -353,35 +353,35 @@ namespace HouseClient
                 string actionUrl = curPage.Form.GetAttributeString("action", string.Empty);
                 actionUrl = GetContextUrl(CurUrl, actionUrl);
 
-                string t = HouseHelper.Instance.GetUrlParamByName(CurUrl, "type");
+                string type = HouseHelper.Instance.GetUrlParamByName(CurUrl, "type");
 
                 Thread.Sleep(20 * 1000);
 
                 PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, ref body);
                 if (body.Contains("请选择区域和地段"))
                 {
-                    string addressManager = curPage.GetFieldByName("ctl00$ctl00$body$content$ddlAddress").FieldValue;
+                    string address = curPage.GetFieldByName("ctl00$ctl00$body$content$ddlAddress").FieldValue;
                     curPage = HousePostWebPage.Create(body);
-                    curPage.SetValue("ctl00$ctl00$body$content$ddlAddress", addressManager);
+                    curPage.SetValue("ctl00$ctl00$body$content$ddlAddress", address);
                     PostHelper.UploadImages(actionUrl, CurUrl, curPage, null, ref body);
                 }
 
-                if (body.Contains("发布成功") || body.IndexOf("result.aspx?type=" + t + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
+                if (body.Contains("发布成功") || body.IndexOf("result.aspx?type=" + type + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
                     string curItemUrl = null;
                     string curHouseId = null;
-                    if (body.IndexOf("result.aspx?type=" + t + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
+                    if (body.IndexOf("result.aspx?type=" + type + "&id=", StringComparison.InvariantCultureIgnoreCase) > -1)
                     {
-                        string temp = null;
-                        if (CrawlHelper.TrySubString(body, "location.href = '", "'", ref temp))
+                        string resultUrl = null;
+                        if (CrawlHelper.TrySubString(body, "location.href = '", "'", ref resultUrl))
                         {
-                            temp = GetContextUrl(CurUrl, temp);
-                            body = PostHelper.DownloadString(temp, CurUrl);
+                            resultUrl = GetContextUrl(CurUrl, resultUrl);
+                            body = PostHelper.DownloadString(resultUrl, CurUrl);
                         }
-                        curHouseId = HouseHelper.Instance.GetUrlParamByName(temp, "id");
+                        curHouseId = HouseHelper.Instance.GetUrlParamByName(resultUrl, "id");
 
-                        HtmlDocument rt58Html = HtmlDocument.Create(body);
-                        foreach (HtmlElement itemElement in rt58Html.GetElementsByTagName("a"))
+                        HtmlDocument doc = HtmlDocument.Create(body);
+                        foreach (HtmlElement itemElement in doc.GetElementsByTagName("a"))
                         {
                             if (CrawlHelper.ContainsString(itemElement.Text, "查看此信息") || CrawlHelper.ContainsString(itemElement.Text, "查看房源"))
                             {
@@ -394,8 +394,8 @@ namespace HouseClient
                     {
                         string manageUrl=((CurrentHouseData.DataType == HouseDataType.Sell) ? (sellManager) : (rentManager));
                         body = PostHelper.DownloadString(manageUrl);
-                        HtmlDocument rt58Html = HtmlDocument.Create(body);
-                        foreach (HtmlElement itemElement in rt58Html.GetElementsByTagName("input"))
+                        HtmlDocument doc = HtmlDocument.Create(body);
+                        foreach (HtmlElement itemElement in doc.GetElementsByTagName("input"))
                         {
                             if (itemElement.GetAttributeString("value", string.Empty) == "修改")
                             {
