@@ -172,13 +172,12 @@ namespace HouseClient
             {
                 string[] arr = text.Split('+');
 
-                int num = 0;
+                int sum = 0;
                 foreach (var item in arr)
                 {
-                    string str = item;
-                    num += int.Parse(str.Trim()); 
+                    sum += int.Parse(item.Trim()); 
                 }
-                return num.ToString();
+                return sum.ToString();
             }
             else
                 return string.Empty;
@@ -302,13 +301,13 @@ namespace HouseClient
                         }
                         else if (itemText.Contains("系人："))
                         {
-                            var effics = item.GetElementsByTagName("input");
-                            curPage.SetFieldValue(effics[0], DisplayName);
+                            var eles = item.GetElementsByTagName("input");
+                            curPage.SetFieldValue(eles[0], DisplayName);
                         }
                         else if (itemText.Contains("手机号码："))
                         {
-                            var effics = item.GetElementsByTagName("input");
-                            curPage.SetFieldValue(effics[0], MobileNo);
+                            var eles = item.GetElementsByTagName("input");
+                            curPage.SetFieldValue(eles[0], MobileNo);
                         }
                     }
 
@@ -326,16 +325,16 @@ namespace HouseClient
                         urlPost = rentSaveUrl;
                     }
 
-                    var str = CurrentHouseData.Content;
-                    if (str.Length > 8000) {
+                    var content = CurrentHouseData.Content;
+                    if (content.Length > 8000) {
                         var reg = new Regex(@"<br>|<p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        str = reg.Replace(str, "\r\n");
+                        content = reg.Replace(content, "\r\n");
                         reg = new Regex(@"</p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        str = reg.Replace(str, string.Empty);
-                        str = HouseHelper.Instance.GetInnerText(str).Trim();
+                        content = reg.Replace(content, string.Empty);
+                        content = HouseHelper.Instance.GetInnerText(content).Trim();
                     }
 
-                    curPage.SetValue(planPre + "house.descr", str);
+                    curPage.SetValue(planPre + "house.descr", content);
                     curPage.SetValue(planPre + "house.isauth", "0");
 
                     // 图片上传部分
@@ -380,9 +379,9 @@ namespace HouseClient
                             CrawlHelper.TrySubString(picBody, "'path':'", "'", ref filename);   //获取filename
                             CrawlHelper.TrySubString(picBody, "'name':'", "'", ref realname);   //获取realname
 
-                            TextField feildIntersPic = curPage.GetFieldByName(planPre + "house.pic"); //小区图片   
+                            TextField picField = curPage.GetFieldByName(planPre + "house.pic"); //小区图片   
 
-                            string inputStyle = string.Empty;
+                            string classId = string.Empty;
                             //判断销售类型为LocalSell 并且图片的类型为Default
                             if(image.ImageType == HouseImageEnum.Default && CurrentHouseData.DataType == HouseDataType.Sell)
                             {
@@ -397,7 +396,7 @@ namespace HouseClient
                                     outImagName4 = filename + "," + outImagName4;
 
                                 indexImgs = indexSellImgs;   //本次图片的index 为“小区”图片计数器
-                                inputStyle = "1"; //标记发送
+                                classId = "1"; //标记发送
                                 indexSellImgs += 1; //准备好小区图片的index
                             }
                             else
@@ -413,18 +412,18 @@ namespace HouseClient
                                     outImagName2 = filename + "," + outImagName2;
 
                                 indexImgs = indexRentImgs; //用已上传的图片数量做计数器
-                                inputStyle = "2";   //标记发送
+                                classId = "2";   //标记发送
                                 indexRentImgs += 1;
                             }
 
-                            string url = "http://www.tmsf.com/mem/WebMemRelease_saveFileForHouse.jspx?mode=new&classid=" + inputStyle + "&imgcount=" + indexImgs.ToString() + "&path=" + filename + "&"+planPre+"houseid=" + tempHouseID + "&_="+"1404040396982"; //时间戳
+                            string url = "http://www.tmsf.com/mem/WebMemRelease_saveFileForHouse.jspx?mode=new&classid=" + classId + "&imgcount=" + indexImgs.ToString() + "&path=" + filename + "&"+planPre+"houseid=" + tempHouseID + "&_="+"1404040396982"; //时间戳
                             //发送图片请求
                             string realBody= base.PostHelper.DownloadString(url,CurUrl);
                             string realUrl=null;
                             //自然检索url;图片地址
                             if (CrawlHelper.TrySubString(realBody, "realpath\":\"", "\"", ref realUrl))
                             {
-                                if (feildIntersPic == null || string.IsNullOrEmpty(feildIntersPic.FieldValue))
+                                if (picField == null || string.IsNullOrEmpty(picField.FieldValue))
                                     curPage.SetValue(planPre + "house.pic", realUrl);  //小区图片 
                             }
                         }
@@ -451,8 +450,8 @@ namespace HouseClient
                         string houseId = string.Empty;
                         CrawlHelper.TrySubString(body, "'" + planPre + "houseid':'", "'", ref houseId);
 
-                        string t = CurrentHouseData.DataType == HouseDataType.Sell ? "cs" : "cz";
-                        string houseUrl = "http://www.tmsf.com/esf/xq_" + t + "look_" + houseId + ".htm";
+                        string typeCode = CurrentHouseData.DataType == HouseDataType.Sell ? "cs" : "cz";
+                        string houseUrl = "http://www.tmsf.com/esf/xq_" + typeCode + "look_" + houseId + ".htm";
 
                         ItemPostStop(HousePostStatus.Create(true, houseUrl, houseId));
                     }
@@ -494,9 +493,9 @@ namespace HouseClient
                     List<HtmlElement> trs = doc.GetElementsByTagName("tr");
 
                     bool flagErr = false;
-                    foreach (HtmlElement et in trs)
+                    foreach (HtmlElement tr in trs)
                     {
-                        string text = et.Text;
+                        string text = tr.Text;
                         text = text.Replace(" ", "");
                         text = text.Replace("\u00A0", "");
                         text = text.Replace("\u3000", "");  // " "
@@ -507,7 +506,7 @@ namespace HouseClient
                         }
                         else if (flagErr)
                         {
-                            errMsg = et.Text.Trim().Replace("系统消息", "");
+                            errMsg = tr.Text.Trim().Replace("系统消息", "");
                             break;
                         }
                     }
@@ -555,8 +554,8 @@ namespace HouseClient
 
                     PostHelper.PostForm(itemPostUrl, curPage, ref body);
 
-                    Hashtable hss = JSON.JsonDecode(body) as Hashtable;
-                    ArrayList list = hss["list"] as ArrayList;
+                    Hashtable resultHash = JSON.JsonDecode(body) as Hashtable;
+                    ArrayList list = resultHash["list"] as ArrayList;
                     if (list.Count > 0)
                     {
                         var houseHash = list[0] as Hashtable;
