@@ -247,12 +247,12 @@ namespace HouseClient
                         if (text.Contains(@"是否合租："))
                         {
                             var inputs = tr.GetElementsByTagName("input");
-                            string str = string.Empty;
+                            string shareValue = string.Empty;
                             if (CurrentHouseData.RentData.RentType == RentType.Whole)
-                                str = "1";
+                                shareValue = "1";
                             else
-                                str = "0";
-                            curPage.SelectedRadioByValue(inputs[0], str, 0);
+                                shareValue = "0";
+                            curPage.SelectedRadioByValue(inputs[0], shareValue, 0);
                             continue;
                         }
                         if (text.Contains(@"房源编号："))
@@ -270,15 +270,15 @@ namespace HouseClient
                         if (text.Contains(@"房屋户型："))
                         {
                             var selects = tr.GetElementsByTagName("select");
-                            string str = string.Empty;
+                            string layoutText = string.Empty;
                             // The layout option text is built as converted room count + "室", then
                             // converted hall count + "厅" only when halls > 0. For example, 3 rooms
                             // and 2 halls give converted(3)室converted(2)厅, and 3 rooms with 0
                             // halls give converted(3)室 alone.
-                            str = CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.RoomCount) + "室";
+                            layoutText = CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.RoomCount) + "室";
                             if (CurrentHouseData.HouseType.OfficeCount > 0)
-                                str = str + CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.OfficeCount) + "厅";
-                            curPage.SetSelectByText(selects[0], str,0) ;
+                                layoutText = layoutText + CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.OfficeCount) + "厅";
+                            curPage.SetSelectByText(selects[0], layoutText,0) ;
                             curPage.SetSelectByText(selects[1], CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.ToiletCount),0);
                             curPage.SetSelectByText(selects[2], CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.BalconyCount),0);
                             continue;
@@ -319,19 +319,19 @@ namespace HouseClient
                             }
                             else
                             {
-                                string str = "";
+                                string payText = "";
                                 // The rental pay count maps to the site's options: 1 or less is
                                 // monthly, 2–3 quarterly, 4–6 half-yearly, and above 6 yearly. For
                                 // example, PayNum 4 selects 半年付.
                                 if (CurrentHouseData.RentData.Payment.PayNum <= 1)
-                                    str = "月付";
+                                    payText = "月付";
                                 else if (CurrentHouseData.RentData.Payment.PayNum <= 3)
-                                    str = "季付";
+                                    payText = "季付";
                                 else if (CurrentHouseData.RentData.Payment.PayNum <= 6)
-                                    str = "半年付";
+                                    payText = "半年付";
                                 else
-                                    str = "年付";
-                                curPage.SetSelectByText(selects[0], str, 0);
+                                    payText = "年付";
+                                curPage.SetSelectByText(selects[0], payText, 0);
                             }
 
                             continue;
@@ -425,15 +425,15 @@ namespace HouseClient
                         if (text.Contains(@"周边配套："))
                         {
                             var inputs = tr.GetElementsByTagName("input");
-                            List<string> strs = new List<string>(new string[] { "银行" ,"商场","学校","银行"});
-                            curPage.SelectedCheckboxByValues(inputs[0],strs);
+                            List<string> facilities = new List<string>(new string[] { "银行" ,"商场","学校","银行"});
+                            curPage.SelectedCheckboxByValues(inputs[0],facilities);
                             continue;
                         }
                         if (text.Contains(@"详细备注："))
                         {
-                            var inputs = tr.GetElementsByTagName("textarea");
+                            var textareas = tr.GetElementsByTagName("textarea");
                             // The remarks text is cut to 60 characters.
-                            curPage.SetFieldValue(inputs[0], CrawlHelper.SubString(CurrentHouseData.ContentText, 60));
+                            curPage.SetFieldValue(textareas[0], CrawlHelper.SubString(CurrentHouseData.ContentText, 60));
                             continue;
                         }
                         if (text.Contains(@"联系人："))
@@ -628,14 +628,14 @@ namespace HouseClient
             else
                 url = "http://www.qzfclm.com/user/cz_del.php?id=" + CurDataRefId;
 
-            string code = string.Empty;
+            string body = string.Empty;
 
             // Delete and refresh post an empty form to the item URL. Success is recognized only by
             // the reply text.
-            var ps = new HousePostWebPage();
-            PostHelper.PostForm(url, url, ps, null, ref code);
+            var page = new HousePostWebPage();
+            PostHelper.PostForm(url, url, page, null, ref body);
 
-            if (code.Contains(@"删除成功"))
+            if (body.Contains(@"删除成功"))
             {
                 ItemPostStop(HousePostStatus.Create(true, "删除成功", string.Empty));
             }
@@ -654,20 +654,20 @@ namespace HouseClient
             else
                 url = "http://www.qzfclm.com/user/cz_up.php?id=" + CurDataRefId + @"&cz_infotype=个人&page=1";
 
-            string code = string.Empty;
+            string body = string.Empty;
 
             curPage = new HousePostWebPage();
 
-            PostHelper.PostForm(url, url, curPage, null, ref code);
+            PostHelper.PostForm(url, url, curPage, null, ref body);
 
-            if (code.Contains(@"刷新成功"))
+            if (body.Contains(@"刷新成功"))
             {
                 ItemPostStop(HousePostStatus.Create(true, "刷新成功", string.Empty));
             }
             else
             {
                 string errorMsg = string.Empty;
-                CrawlHelper.TrySubString(code, @"alert('", "')", ref errorMsg);
+                CrawlHelper.TrySubString(body, @"alert('", "')", ref errorMsg);
 
                 // If no alert text is found, the generic refresh-failure message is used.
                 if (errorMsg == "") errorMsg = "刷新失败";
