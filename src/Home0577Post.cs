@@ -17,8 +17,8 @@ namespace HouseClient
 		private string loginUrl = "http://admin.0577home.net/login.html";
 		private string Tag = "Home0577Post.";
 		private HousePostWebPage curPage = null;
-		private string sellUrl = "http://admin.0577home.net/house/create.html?hasEstate=1";
-		private string rentUrl = "http://admin.0577home.net/house/create.html?hasEstate=0";
+		private string estateUrl = "http://admin.0577home.net/house/create.html?hasEstate=1";
+		private string noEstateUrl = "http://admin.0577home.net/house/create.html?hasEstate=0";
 		private Dictionary<string, string> _dictAreaList = new Dictionary<string, string>();
 		private string hasEstate = "0";
 		private Hashtable areaHashTable = null;
@@ -249,23 +249,23 @@ namespace HouseClient
 
 		public override bool CheckLogin()
 		{
-			return base.CheckLogin(sellUrl, "物业类型");
+			return base.CheckLogin(estateUrl, "物业类型");
 		}
 
 		/// <summary>
-		/// Takes the field name from oTwo and keeps only its checked value; oFirst is never read.
+		/// Takes the field name from radioInput and keeps only its checked value; firstInput is never read.
 		/// </summary>
-		private void SetFiledValue(HtmlElement oFirst, HtmlElement oTwo)
+		private void SetFiledValue(HtmlElement firstInput, HtmlElement radioInput)
 		{
-			string oName = curPage.GetFieldByHtmlElement(oTwo).FieldName;
-			string oValue = "";
-			List<TextField> oOther = curPage.GetFieldsByName(oName);
+			string fieldName = curPage.GetFieldByHtmlElement(radioInput).FieldName;
+			string checkedValue = "";
+			List<TextField> radios = curPage.GetFieldsByName(fieldName);
 
-			foreach (TextField oo in oOther)
+			foreach (TextField radio in radios)
 			{
-				if (oo.Checked)
+				if (radio.Checked)
 				{
-					oValue = oo.FieldValue;
+					checkedValue = radio.FieldValue;
 					break;
 				}
 			}
@@ -273,11 +273,11 @@ namespace HouseClient
 			// The field group is replaced by an empty entry followed by the chosen value, so the
 			// form sends the name twice with the selected value last. If no option is checked, the
 			// second entry is also empty.
-			curPage.Remove(oName);
-			TextField ooo = new TextField(oName, "");
-			curPage.AddField(ooo);
-			ooo = new TextField(oName, oValue);
-			curPage.AddField(ooo);
+			curPage.Remove(fieldName);
+			TextField field = new TextField(fieldName, "");
+			curPage.AddField(field);
+			field = new TextField(fieldName, checkedValue);
+			curPage.AddField(field);
 		}
 
 		private void WriteForm(string body)
@@ -328,21 +328,21 @@ namespace HouseClient
 				}
 				else if (innerText.Contains("土地性质"))
 				{
-					List<HtmlElement> input = div.GetElementsByTagName("select");
-					curPage.SetSelectByText(input[0], "国有出让", 1);
+					List<HtmlElement> selects = div.GetElementsByTagName("select");
+					curPage.SetSelectByText(selects[0], "国有出让", 1);
 				}
 				else if (innerText.Contains("区域*"))
 				{
-					List<HtmlElement> input = div.GetElementsByTagName("select");
+					List<HtmlElement> selects = div.GetElementsByTagName("select");
 					if (areaHashTable != null)
 					{
-						curPage.SetSelectByValue(input[0], areaHashTable["regional_id"].ToString(), 1);
+						curPage.SetSelectByValue(selects[0], areaHashTable["regional_id"].ToString(), 1);
 						curPage.SetValue("House[street_id]", areaHashTable["street_id"].ToString());
 					}
 					else
 					{
-						curPage.SetSelectByText(input[0], CurrentHouseData.Wymc, 1);//select区域
-						string area = curPage.GetFieldByHtmlElement(input[0]).FieldValue;
+						curPage.SetSelectByText(selects[0], CurrentHouseData.Wymc, 1);//select区域
+						string area = curPage.GetFieldByHtmlElement(selects[0]).FieldValue;
 						string url = "http://admin.0577home.net/house/dynamicStreet.html";
 						string streetBody = string.Empty;
 						HousePostWebPage postPage = new HousePostWebPage();
@@ -365,21 +365,21 @@ namespace HouseClient
 				else if (innerText.Contains("交易类型*"))
 				{
 					List<HtmlElement> input = div.GetElementsByTagName("input");
-					string text = string.Empty;
+					string tradeType = string.Empty;
 					if (CurrentHouseData.DataType == HouseDataType.Sell)
 					{
 						if (CurrentHouseData.SubTypeName == "求购")
-							text = "求购";
-						else text = "出售";
+							tradeType = "求购";
+						else tradeType = "出售";
 					}
 					else
 					{
 						if (CurrentHouseData.SubTypeName == "求购")
-							text = "求租";
-						else text = "出租";
+							tradeType = "求租";
+						else tradeType = "出租";
 					}
 
-					curPage.SelectRadioByNextText(input[1], text, 0);
+					curPage.SelectRadioByNextText(input[1], tradeType, 0);
 					SetFiledValue(input[0], input[1]);
 				}
 				else if (innerText.Contains("租赁方式"))
@@ -420,11 +420,11 @@ namespace HouseClient
 				}
 				else if (innerText.Contains("房型"))
 				{
-					List<HtmlElement> input = div.GetElementsByTagName("select");
-					HouseType h = CurrentHouseData.HouseType;
-					curPage.SetSelectByText(input[0], h.RoomCount.ToString(), 0);
-					curPage.SetSelectByText(input[1], h.OfficeCount.ToString(), 0);
-					curPage.SetSelectByText(input[2], h.ToiletCount.ToString(), 0);
+					List<HtmlElement> selects = div.GetElementsByTagName("select");
+					HouseType houseType = CurrentHouseData.HouseType;
+					curPage.SetSelectByText(selects[0], houseType.RoomCount.ToString(), 0);
+					curPage.SetSelectByText(selects[1], houseType.OfficeCount.ToString(), 0);
+					curPage.SetSelectByText(selects[2], houseType.ToiletCount.ToString(), 0);
 				}
 				else if (innerText.Contains("装修情况"))
 				{
@@ -465,13 +465,13 @@ namespace HouseClient
 				}
 				else if (innerText.Contains("描述") || innerText.Contains("详细介绍"))//多行文本框
 				{
-					List<HtmlElement> input = div.GetElementsByTagName("textarea");
+					List<HtmlElement> textareas = div.GetElementsByTagName("textarea");
 					// Words known to trigger the site's keyword filter are removed before the
 					// first submit.
-					if (input.Count > 0)
+					if (textareas.Count > 0)
 					{
 						//对房源信息中的关键词进行过滤和替换，以避免提交时报“屏蔽的关键词”；
-						curPage.SetFieldValue(input[0], CurrentHouseData.Content.Replace("return", string.Empty).Replace("select", string.Empty).Replace("横河", string.Empty).Replace("专做", string.Empty));
+						curPage.SetFieldValue(textareas[0], CurrentHouseData.Content.Replace("return", string.Empty).Replace("select", string.Empty).Replace("横河", string.Empty).Replace("专做", string.Empty));
 
 					}
 				}
@@ -513,8 +513,7 @@ namespace HouseClient
 			curPage.SetValue("ImageType_2[]", string.Empty);
 			curPage.SetValue("ImageType_3[]", string.Empty);
 
-			TextField outerFiled = new TextField("House[hidden]", "0");
-			curPage.AddField(outerFiled);
+			curPage.AddField(new TextField("House[hidden]", "0"));
 			// Photos are uploaded only when the form has a floor-plan section, once for each
 			// House_uuid. Each upload is tied to the listing through the form's House_uuid and the
 			// PHPSESSID found in the page script, so these must be read from the same page the
@@ -572,12 +571,12 @@ namespace HouseClient
 					// reply leaves the listing with no estate.
 					ArrayList jArray = (ArrayList)JSON.JsonDecode(body);
 
-					foreach (object j in jArray)
+					foreach (object item in jArray)
 					{
-						Hashtable jj = j as Hashtable;
-						if (jj != null && CrawlHelper.EqualsString(jj["value"].ToString(), CurrentHouseData.AreaName))
+						Hashtable estate = item as Hashtable;
+						if (estate != null && CrawlHelper.EqualsString(estate["value"].ToString(), CurrentHouseData.AreaName))
 						{
-							areaHashTable = jj;
+							areaHashTable = estate;
 							hasEstate = "1";
 							break;
 						}
@@ -585,12 +584,12 @@ namespace HouseClient
 
 					if (areaHashTable == null)
 					{
-						foreach (object j in jArray)
+						foreach (object item in jArray)
 						{
-							Hashtable jj = j as Hashtable;
-							if (jj != null)
+							Hashtable estate = item as Hashtable;
+							if (estate != null)
 							{
-								areaHashTable = jj;
+								areaHashTable = estate;
 								hasEstate = "1";
 								break;
 							}
@@ -604,8 +603,8 @@ namespace HouseClient
 			}
 
 			if (hasEstate == "1")
-				CurUrl = sellUrl;
-			else CurUrl = rentUrl;
+				CurUrl = estateUrl;
+			else CurUrl = noEstateUrl;
 
 			string addHtml = PostHelper.DownloadString(CurUrl, CurUrl);
 			if (addHtml == null)
@@ -712,8 +711,8 @@ namespace HouseClient
 					// '_' and '.'.
 					foreach (HtmlElement a in doc.GetElementsByTagName("a"))
 					{
-						string h = a.GetAttributeString("href", string.Empty);
-						if (h.Contains("/view_") && h.EndsWith(".html"))
+						string link = a.GetAttributeString("href", string.Empty);
+						if (link.Contains("/view_") && link.EndsWith(".html"))
 						{
 							href = GetContextUrl(CurUrl, a.GetAttributeString("href", string.Empty));
 							refId = HouseIdHelper.Substring(href, '_', '.');
@@ -749,15 +748,15 @@ namespace HouseClient
 						// post is retried once without a captcha code; isRePost stops a second
 						// retry.
 						var reg = new Regex("<br>|<p>", RegexOptions.IgnoreCase);
-						string surroundText = reg.Replace(CurrentHouseData.Content, "\r\n");
+						string content = reg.Replace(CurrentHouseData.Content, "\r\n");
 						reg = new Regex("</p>", RegexOptions.IgnoreCase);
-						surroundText = reg.Replace(surroundText, string.Empty);
-						surroundText = HouseHelper.Instance.GetInnerText(surroundText).Trim()
+						content = reg.Replace(content, string.Empty);
+						content = HouseHelper.Instance.GetInnerText(content).Trim()
 							.Replace("横河", string.Empty)
 							.Replace("服务", string.Empty)
 							.Replace("聚划算", string.Empty)
 							.Replace("北京", string.Empty);
-						curPage.SetValue("HouseDetail[content]", surroundText);
+						curPage.SetValue("HouseDetail[content]", content);
 						SubmitPost(string.Empty);
 					}
 					else
@@ -820,10 +819,10 @@ namespace HouseClient
 			}
 			else
 			{
-				string text = string.Empty;
-				CrawlHelper.TrySubString(body, "alert('", "')", ref text);
-				if (text == "") text = "刷新失败"; 
-				PostNext(text);
+				string errMsg = string.Empty;
+				CrawlHelper.TrySubString(body, "alert('", "')", ref errMsg);
+				if (errMsg == "") errMsg = "刷新失败"; 
+				PostNext(errMsg);
 			}
 		}
 	}
