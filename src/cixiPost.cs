@@ -160,26 +160,26 @@ namespace HouseClient
                 {
                     // The row label is taken from the first header cell, then the first cell, then
                     // the whole row's text.
-                    string tagName = null;
+                    string label = null;
                     List<HtmlElement> ths = tr.GetElementsByTagName("th");
                     if (ths.Count > 0)
                     {
-                        tagName = ths[0].Text;
+                        label = ths[0].Text;
                     }
-                    if (string.IsNullOrEmpty(tagName))
+                    if (string.IsNullOrEmpty(label))
                     {
                         List<HtmlElement> tds = tr.GetElementsByTagName("td");
                         if (tds.Count > 0)
                         {
-                            tagName = tds[0].Text;
+                            label = tds[0].Text;
                         }
                     }
 
-                    if (string.IsNullOrEmpty(tagName))
+                    if (string.IsNullOrEmpty(label))
                     {
-                        tagName = tr.Text;
+                        label = tr.Text;
                     }
-                    if (tagName.Contains("发布类型"))
+                    if (label.Contains("发布类型"))
                     {
                         //发布类型
                         List<HtmlElement> selects = tr.GetElementsByTagName("select");
@@ -199,31 +199,31 @@ namespace HouseClient
                         //小区名称
                         curPage.SetSelectByText(selects[1], CurrentHouseData.CommName);
                     }
-                    else if (tagName.Contains("物业名称"))
+                    else if (label.Contains("物业名称"))
                     {
                         //物业名称
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.Title);
                     }
-                    else if (tagName.Contains("物业地址"))
+                    else if (label.Contains("物业地址"))
                     {
                         //物业地址
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.Address);
                     }
-                    else if (tagName.Contains("建成日期"))
+                    else if (label.Contains("建成日期"))
                     {
                         //建成日期
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.HouseAge.ToString());
                     }
-                    else if (tagName.Contains("物业类型"))
+                    else if (label.Contains("物业类型"))
                     {
                         //物业类型
                         List<HtmlElement> selects = tr.GetElementsByTagName("select");
                         curPage.SetSelectByText(selects[0], CurrentHouseData.SubTypeName);
                     }
-                    else if (tagName.Contains("物业套型"))
+                    else if (label.Contains("物业套型"))
                     {
                         //物业套型
                         List<HtmlElement> selects = tr.GetElementsByTagName("select");
@@ -236,20 +236,20 @@ namespace HouseClient
                         curPage.SetSelectByText(selects[3], CrawlHelper.CovertIntToToUpper(ht.CookroomCount));
                         curPage.SetSelectByText(selects[4], CrawlHelper.CovertIntToToUpper(ht.BalconyCount));
                     }
-                    else if (tagName.Contains("基础设施"))
+                    else if (label.Contains("基础设施"))
                     {
                         //基础设施
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SelectedCheckboxByNextText(inputs[0], CurrentHouseData.RentData.HouseHave, false);
                     }
-                    else if (tagName.Contains("面积"))
+                    else if (label.Contains("面积"))
                     {
                         //面积 、 建筑面积
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.UseArea.ToString());
                         curPage.SetFieldValue(inputs[1], CurrentHouseData.BuildArea.ToString());
                     }
-                    else if (tagName.Contains("朝向"))
+                    else if (label.Contains("朝向"))
                     {
                         //朝向、室内情况
                         List<HtmlElement> selects = tr.GetElementsByTagName("select");
@@ -277,7 +277,7 @@ namespace HouseClient
 
                         curPage.SetSelectByText(selects[1], select);
                     }
-                    else if (tagName.Contains("所在楼层"))
+                    else if (label.Contains("所在楼层"))
                     {
                         //所在楼层
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
@@ -286,7 +286,7 @@ namespace HouseClient
                         //租金
                         curPage.SetFieldValue(inputs[1], CurrentHouseData.Price.ToString());
                     }
-                    else if (tagName.Contains("楼层总数"))
+                    else if (label.Contains("楼层总数"))
                     {
                         //楼层总数
                         List<HtmlElement> inputs = tr.GetElementsByTagName("input");
@@ -296,7 +296,7 @@ namespace HouseClient
                         // The building-structure select in this row is always set to the value 30.
                         curPage.SetFieldValue(selects[0], "30");
                     }
-                    else if (tagName.Contains("注："))
+                    else if (label.Contains("注："))
                     {
                         //物业简介
 
@@ -306,14 +306,14 @@ namespace HouseClient
                         // are removed before the markup is stripped, so the text keeps its line
                         // breaks.
                         Regex regex = new Regex("<br>|<p>", RegexOptions.IgnoreCase);
-                        string text = regex.Replace(CurrentHouseData.Content, "\r\n");
+                        string content = regex.Replace(CurrentHouseData.Content, "\r\n");
 
                         regex = new Regex("</p>", RegexOptions.IgnoreCase);
-                        text = regex.Replace(text, string.Empty);
+                        content = regex.Replace(content, string.Empty);
 
-                        text = HouseHelper.Instance.GetInnerText(text).Trim();
+                        content = HouseHelper.Instance.GetInnerText(content).Trim();
 
-                        curPage.SetFieldValue(textareas[0], text);
+                        curPage.SetFieldValue(textareas[0], content);
                     }
 
 
@@ -337,8 +337,8 @@ namespace HouseClient
                     HtmlDocument document = HtmlDocument.Create(body);
                     foreach (HtmlElement input in document.GetElementsByTagName("input"))
                     {
-                        string t = input.GetAttributeString("type", string.Empty);
-                        if (t.Contains("checkbox"))
+                        string inputType = input.GetAttributeString("type", string.Empty);
+                        if (inputType.Contains("checkbox"))
                         {
                             id = input.GetAttributeString("value", string.Empty);
                             houseUrl = "http://fdc.cixi.cn/home.asp?id=" + id;
