@@ -130,14 +130,14 @@ namespace HouseClient
                 else
                 {
                     HtmlDocument htmlDoc = HtmlDocument.Create(body);
-                    var divs = htmlDoc.GetElementsByTagName("ul");
-                    foreach (var div in divs)
+                    var eles = htmlDoc.GetElementsByTagName("ul");
+                    foreach (var ele in eles)
                     {
                         // Here the class must match exactly, unlike the contains check in
                         // LoginByType. A ul with more than one class is skipped.
-                        if (div.CssClass == "errorMessage")
+                        if (ele.CssClass == "errorMessage")
                         {
-                            var lis = div.GetElementsByTagName("li");
+                            var lis = ele.GetElementsByTagName("li");
                             if (lis.Count > 0)
                             {
                                 // When the list has items, only the first li is reported, so one
@@ -146,7 +146,7 @@ namespace HouseClient
                             }
                             else
                             {
-                                errorMessage = div.Text.Trim();
+                                errorMessage = ele.Text.Trim();
                             }
                             break;
                         }
@@ -154,12 +154,12 @@ namespace HouseClient
 
                     if (string.IsNullOrEmpty(errorMessage))
                     {
-                        divs = htmlDoc.GetElementsByTagName("table");
-                        foreach (var div in divs)
+                        eles = htmlDoc.GetElementsByTagName("table");
+                        foreach (var ele in eles)
                         {
                             // Only the first table is read. Its "提示信息" heading is stripped so that
                             // just the message text is left.
-                            errorMessage = div.Text.Replace("提示信息", "").Trim();
+                            errorMessage = ele.Text.Replace("提示信息", "").Trim();
                             break;
                         }
                     }
@@ -253,7 +253,7 @@ namespace HouseClient
                         var ctrls = row.GetElementsByTagName("select");
                         
                         string dataTypeText = null;
-                        // A QiuGou sub-type turns the listing into a wanted ad. For example, Sell
+                        // A CommunityBuy sub-type turns the listing into a wanted ad. For example, Sell
                         // becomes "求购" rather than "出售".
                         if (this.CurrentHouseData.SubType == HouseDataSubType.CommunityBuy)
                         {
@@ -369,11 +369,11 @@ namespace HouseClient
                         //房屋介绍
 
                         System.Text.RegularExpressions.Regex reg1 = new System.Text.RegularExpressions.Regex("<br>|<p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        string dd1 = reg1.Replace(CurrentHouseData.Content, "\r\n");
+                        string content = reg1.Replace(CurrentHouseData.Content, "\r\n");
                         System.Text.RegularExpressions.Regex reg2 = new System.Text.RegularExpressions.Regex("</p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        dd1 = reg2.Replace(dd1, string.Empty);
-                        dd1 = HouseHelper.Instance.GetInnerText(dd1).Trim();
-                        this.curPage.SetFieldValue(ctrls[0], dd1);
+                        content = reg2.Replace(content, string.Empty);
+                        content = HouseHelper.Instance.GetInnerText(content).Trim();
+                        this.curPage.SetFieldValue(ctrls[0], content);
                     }
                     else if (tip.Contains("联系人："))
                     {
