@@ -90,8 +90,8 @@ namespace HouseClient
 
             PostHelper.PostForm(url, loginUrl, curPage, null, ref rebody);
 
-            string aaa = null;
-            CrawlHelper.TrySubString(rebody, "location='", "'", ref aaa);
+            string redirectUrl = null;
+            CrawlHelper.TrySubString(rebody, "location='", "'", ref redirectUrl);
             // Login counts as successful when the response contains either the member centre page
             // text or a partial-page redirect marker.
             if (rebody.Contains("会员中心") || rebody.Contains("8|pageRedirect"))
@@ -284,24 +284,24 @@ namespace HouseClient
                     {
                         HtmlElementList hlist = ele.GetElementsByTagName("select");
                         // Values other than the first three fitment grades all map to "高".
-                        string tstr = CurrentHouseData.ShortGanjiFitmentType;
-                        switch (tstr)
+                        string fitment = CurrentHouseData.ShortGanjiFitmentType;
+                        switch (fitment)
                         {
                             case "毛":
-                                tstr = "毛";
+                                fitment = "毛";
                                 break;
                             case "简":
-                                tstr = "简";
+                                fitment = "简";
                                 break;
                             case "中":
-                                tstr = "中";
+                                fitment = "中";
                                 break;
                             default:
-                                tstr = "高";
+                                fitment = "高";
                                 break;
                         }
 
-                        curPage.SetSelectByText(hlist[0], tstr, 1);
+                        curPage.SetSelectByText(hlist[0], fitment, 1);
                         continue;
                     }
                     if (eleText.Contains("配套设施：") || eleText.Contains("周边环境："))
@@ -375,16 +375,16 @@ namespace HouseClient
                     // Button2 is dropped so the upload post is read as a click on the upload
                     // button alone.
                     paramFields.Remove("Button2");
-                    List<HouseImage> imgList1 = this.CurrentHouseData.AllImages;
-                    if (imgList1.Count > 0)
+                    List<HouseImage> images = this.CurrentHouseData.AllImages;
+                    if (images.Count > 0)
                     {
                         // At most the first five photos are sent.
-                        if (imgList1.Count > 5)
+                        if (images.Count > 5)
                         {
-                            imgList1 = imgList1.GetRange(0, 5);
+                            images = images.GetRange(0, 5);
                         }
                         string imgPostUrl = GetContextUrl(uploadUrl, uploadCurPage.Form.GetAttributeString("action", string.Empty));
-                        foreach (HouseImage imgData in imgList1)
+                        foreach (HouseImage imgData in images)
                         {
                             
                             // Each upload waits ten seconds first, so five photos add at least
@@ -448,18 +448,18 @@ namespace HouseClient
             // list, so success here is followed by a second post from that list page.
             if (!string.IsNullOrEmpty(body) && (body.Contains("||sellupdate.aspx?id=") || body.Contains("||seekupdate.aspx?id=") || body.Contains("window.close()")))
             {
-                string url1 = string.Empty;
+                string listUrl = string.Empty;
                 string type = string.Empty;
                 if (CurrentHouseData.DataType == HouseDataType.Sell)
                 {
                     if (this.CurrentHouseData.SubType == HouseDataSubType.CommunityBuy)
                     {
-                        url1 = "http://www.wzfc.net/member/seeksell.aspx";
+                        listUrl = "http://www.wzfc.net/member/seeksell.aspx";
                         type = "求购";
                     }
                     else
                     {
-                        url1 = "http://www.wzfc.net/member/sell.aspx";
+                        listUrl = "http://www.wzfc.net/member/sell.aspx";
                         type = "出售";
                     }
                 }
@@ -467,12 +467,12 @@ namespace HouseClient
                 {
                     if (this.CurrentHouseData.SubType == HouseDataSubType.CommunityBuy)
                     {
-                        url1 = "http://www.wzfc.net/member/seekrent.aspx";
+                        listUrl = "http://www.wzfc.net/member/seekrent.aspx";
                         type = "求租";
                     }
                     else
                     {
-                        url1 = "http://www.wzfc.net/member/rent.aspx";
+                        listUrl = "http://www.wzfc.net/member/rent.aspx";
                         type = "出租";
                     }
                 }
@@ -483,31 +483,31 @@ namespace HouseClient
                     InputImageCodeCallbackHandler(true, string.Empty);
                     InputImageCodeCallbackHandler = null;
                 }
-                string openId = null;
-                string childId = null;
+                string houseUrl = null;
+                string houseId = null;
 
-                body = PostHelper.DownloadString(url1);
+                body = PostHelper.DownloadString(listUrl);
 
                 HtmlDocument doc = HtmlDocument.Create(body);
                 // The first link whose onclick carries "?id=" is taken as the new entry. This
                 // relies on the newest entry appearing first in the list.
                 foreach (HtmlElement ele in doc.GetElementsByTagName("a"))
                 {
-                    string cls = ele.GetAttributeString("onclick", string.Empty);
-                    if (cls.Contains("?id="))
+                    string onclick = ele.GetAttributeString("onclick", string.Empty);
+                    if (onclick.Contains("?id="))
                     {
-                        string str = string.Empty;
-                        CrawlHelper.TrySubString(cls, "'", "'", ref str);
+                        string quotedUrl = string.Empty;
+                        CrawlHelper.TrySubString(onclick, "'", "'", ref quotedUrl);
                         // If the onclick has no single-quoted part, the whole attribute text is
                         // resolved as the URL.
-                        openId = GetContextUrl(url1, string.IsNullOrEmpty(str) ? cls : str);
-                        childId = HouseHelper.Instance.GetUrlParamByName(openId, "id");
+                        houseUrl = GetContextUrl(listUrl, string.IsNullOrEmpty(quotedUrl) ? onclick : quotedUrl);
+                        houseId = HouseHelper.Instance.GetUrlParamByName(houseUrl, "id");
                         break;
                     }
                 }
 
                 // Without an id the entry is treated as saved but unpublished.
-                if (!string.IsNullOrEmpty(childId))
+                if (!string.IsNullOrEmpty(houseId))
                 {
                     HousePostWebPage listPage = HousePostWebPage.Create(body);
 
@@ -547,13 +547,13 @@ namespace HouseClient
                     listPage = new HousePostWebPage();
                     TextField tfield = new TextField("", sb.ToString(), TextFieldType.Other);
                     listPage.AddField(tfield);
-                    PostHelper.PostForm(url1, CurUrl, listPage, headerList, ref body);
+                    PostHelper.PostForm(listUrl, CurUrl, listPage, headerList, ref body);
 
                     // Publishing counts as done only when the refreshed list shows its summary
                     // text.
                     if (!string.IsNullOrEmpty(body) && (body.Contains("您共发布了")))
                     {
-                        ItemPostStop(HousePostStatus.Create(true, openId, childId));
+                        ItemPostStop(HousePostStatus.Create(true, houseUrl, houseId));
                     }
                     else
                     {
@@ -595,9 +595,9 @@ namespace HouseClient
             for (int i = 1; i < list.Count; i++)
             {
                 string val = list[i].GetAttributeString("value", string.Empty);
-                foreach (string tstr in valList)
+                foreach (string wanted in valList)
                 {
-                    if (!string.IsNullOrEmpty(tstr) && CrawlHelper.ContainsString(val, tstr))
+                    if (!string.IsNullOrEmpty(wanted) && CrawlHelper.ContainsString(val, wanted))
                     {
                         if (!retList.Contains(list[i]))
                         {
