@@ -190,8 +190,8 @@ namespace HouseClient
                     // The listing fields sit in the form at index 2 of the page. If the site adds
                     // or removes a form before it, every field below will be looked up in the
                     // wrong form.
-                    string searchForm = HousePostWebPage.GetFormHtmlByIndex(body, 2);
-                    this.curPage = HousePostWebPage.Create(searchForm);
+                    string formHtml = HousePostWebPage.GetFormHtmlByIndex(body, 2);
+                    this.curPage = HousePostWebPage.Create(formHtml);
 
                     List<HtmlElement> elements = null;
 
@@ -480,12 +480,12 @@ namespace HouseClient
                     var aNodes = htmlDoc.GetElementsByTagName("a");
 
                     // The pattern allows 1 to 20 digits before ".html".
-                    Regex hourlRegex = new Regex("-\\d{1,20}\\.html");
+                    Regex houseUrlRegex = new Regex("-\\d{1,20}\\.html");
 
                     foreach (var link in aNodes)
                     {
                         string url = link.GetAttributeString("href", string.Empty);
-                        if (hourlRegex.IsMatch(url))
+                        if (houseUrlRegex.IsMatch(url))
                         {
                             postUrl = GetContextUrl(houseListUrl, url);
                             // The id is the text between '-' and '.', for example
@@ -558,11 +558,11 @@ namespace HouseClient
                 {
                     // A successful response is expected to be JSON with error "0" and an info
                     // array whose first item has a url. Only that url is kept.
-                    var houseImage = JSON.JsonDecode(body) as Hashtable;
-                    var res = houseImage == null ? null : houseImage["error"].ToString();
-                    if (res == "0")
+                    var result = JSON.JsonDecode(body) as Hashtable;
+                    var errorCode = result == null ? null : result["error"].ToString();
+                    if (errorCode == "0")
                     {
-                        var info = houseImage["info"] as ArrayList;
+                        var info = result["info"] as ArrayList;
                         var image0 = info[0] as Hashtable;
 
                         var url = image0["url"].ToString();
@@ -603,11 +603,11 @@ namespace HouseClient
         {
             string timestamp = CrawlHelper.SubString((DateTime.Now - new DateTime(1970, 1, 1)).Ticks.ToString(), 13);
 
-            string delUrl = "http://www.quzhouwang.com/public/ajax.aspx?action=flushhouseall&InfoID=" + this.CurDataRefId + "&_=" + timestamp;
+            string refreshUrl = "http://www.quzhouwang.com/public/ajax.aspx?action=flushhouseall&InfoID=" + this.CurDataRefId + "&_=" + timestamp;
 
             string body = string.Empty;
             this.curPage = new HousePostWebPage();
-            this.PostHelper.PostForm(delUrl, delUrl, this.curPage, null, ref body);
+            this.PostHelper.PostForm(refreshUrl, refreshUrl, this.curPage, null, ref body);
 
             // A refresh counts as successful when "Success" appears anywhere in the body. On
             // failure the site's msg':'...' text is shown if present, otherwise a generic message.
