@@ -120,30 +120,30 @@ namespace HouseClient
 
         private void FillForm()
         {
-            string collText, key;
+            string rowText, payment;
             List<HtmlElement> lstInput;
 
             // Rows are matched by their label text, and the first matching branch wins. So the
             // order of the checks matters wherever one label contains another's text.
             foreach (HtmlElement element in curPage.Form.GetElementsByTagName("tr"))
             {
-                collText = element.Text;
+                rowText = element.Text;
 
                 // Rows with no text carry no label to match, so they are skipped.
-                if (string.IsNullOrEmpty(collText))
+                if (string.IsNullOrEmpty(rowText))
                     continue;
 
-                if (collText.Contains("信息类别："))
+                if (rowText.Contains("信息类别："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], "中介");
                 }
-                else if (collText.Contains("房源编号："))
+                else if (rowText.Contains("房源编号："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.UserDefineCode);
                 }
-                else if (collText.Contains("详细地址："))
+                else if (rowText.Contains("详细地址："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     // The address is cut to 40 characters before it is filled in.
@@ -152,12 +152,12 @@ namespace HouseClient
                     lstInput = element.GetElementsByTagName("select");
                     curPage.SetSelectByText(lstInput[0], CurrentHouseData.Wymc, 0);
                 }
-                else if (collText.Contains("房屋类型："))
+                else if (rowText.Contains("房屋类型："))
                 {
                     lstInput = element.GetElementsByTagName("select");
                     curPage.SetSelectByText(lstInput[0], CurrentHouseData.SubTypeName, 0);
                 }
-                else if (collText.Contains("房屋户型："))
+                else if (rowText.Contains("房屋户型："))
                 {
                     lstInput = element.GetElementsByTagName("select");
 
@@ -183,54 +183,54 @@ namespace HouseClient
                     curPage.SetFieldValue(lstInput[1], string.Format("{0}卫", CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.ToiletCount)));
                     curPage.SetFieldValue(lstInput[2], string.Format("{0}阳台", CrawlHelper.CovertIntToToUpper(CurrentHouseData.HouseType.BalconyCount)));
                 }
-                else if (collText.Contains("房屋面积："))
+                else if (rowText.Contains("房屋面积："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.BuildArea.ToString());
                 }
-                else if (collText.Contains("金：") || collText.Contains("价格："))
+                else if (rowText.Contains("金：") || rowText.Contains("价格："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.Price.ToString());
                 }
-                else if (collText.Contains("付款方式：") && CurrentHouseData.DataType == HouseDataType.Rent)
+                else if (rowText.Contains("付款方式：") && CurrentHouseData.DataType == HouseDataType.Rent)
                 {
                     lstInput = element.GetElementsByTagName("select");
-                    key = null;
+                    payment = null;
                     if (CurrentHouseData.RentData.Payment.PayNum >= 12)
                     {
-                        key = "年付";
+                        payment = "年付";
                     }
                     else if (CurrentHouseData.RentData.Payment.PayNum >= 6)
                     {
-                        key = "半年付";
+                        payment = "半年付";
                     }
                     else if (CurrentHouseData.RentData.Payment.PayNum >= 3)
                     {
-                        key = "季付";
+                        payment = "季付";
                     }
                     else
                     {
-                        key = "月付";
+                        payment = "月付";
                     }
-                    curPage.SetFieldValue(lstInput[0], key);
+                    curPage.SetFieldValue(lstInput[0], payment);
                 }
-                else if (collText.Contains("产权性质："))
+                else if (rowText.Contains("产权性质："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SelectedRadioByValue(lstInput[0], "产权", 0);
                 }
-                else if (collText.Contains("建成年份："))
+                else if (rowText.Contains("建成年份："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.HouseAge.ToString());
                 }
-                else if (collText.Contains("房屋性质："))
+                else if (rowText.Contains("房屋性质："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SelectedRadioByValue(lstInput[0], "商品房");
                 }
-                else if (collText.Contains("装修程度："))
+                else if (rowText.Contains("装修程度："))
                 {
                     lstInput = element.GetElementsByTagName("input");
 
@@ -254,40 +254,40 @@ namespace HouseClient
                     }
                     curPage.SelectedRadioByValue(lstInput[0], FitmentType);
                  }
-                else if (collText.Contains("层："))
+                else if (rowText.Contains("层："))
                 {
                     lstInput = element.GetElementsByTagName("select");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.HouseFloor.FloorNum.ToString());
                     curPage.SetFieldValue(lstInput[1], CurrentHouseData.HouseFloor.ProFloor.ToString());
                     curPage.SetFieldValue(lstInput[2], CurrentHouseData.HouseOri);
                 }
-                else if (collText.Contains("有效天数："))
+                else if (rowText.Contains("有效天数："))
                 {
                     // The listing is always posted as valid for 30 days.
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], "30");
                 }
-                else if (collText.Contains("基础设施：") || collText.Contains("设备情况："))
+                else if (rowText.Contains("基础设施：") || rowText.Contains("设备情况："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SelectedCheckboxByNextText(lstInput[0], CurrentHouseData.RentData.HouseHave);
                 }
-                else if (collText.Contains("详细备注："))
+                else if (rowText.Contains("详细备注："))
                 {
                     lstInput = element.GetElementsByTagName("textarea");
                     curPage.SetFieldValue(lstInput[0], CurrentHouseData.ContentText);
                 }
-                else if (collText.Contains("人："))
+                else if (rowText.Contains("人："))
                 {
                     lstInput = element.GetElementsByTagName("input");
-                    curPage.SetFieldValue(lstInput[0], HouseGlobal.CurrentUser.DisplayName);
+                    curPage.SetFieldValue(lstInput[0], DisplayName);
                 }
-                else if (collText.Contains("手机号码："))
+                else if (rowText.Contains("手机号码："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], MobileNo);
                 }
-                else if (collText.Contains("QQ号码："))
+                else if (rowText.Contains("QQ号码："))
                 {
                     lstInput = element.GetElementsByTagName("input");
                     curPage.SetFieldValue(lstInput[0], HouseGlobal.CurrentUser.OICQ);
@@ -336,7 +336,7 @@ namespace HouseClient
                     string id = null;
 
                     HtmlDocument doc = HtmlDocument.Create(responseText);
-                    string tag = CurrentHouseData.DataType == HouseDataType.Sell ? "cs" : "cz";
+                    string section = CurrentHouseData.DataType == HouseDataType.Sell ? "cs" : "cz";
 
                     foreach (HtmlElement element in doc.GetElementsByTagName("a"))
                     {
@@ -350,7 +350,7 @@ namespace HouseClient
                            // The detail link is built from the section tag and id. For a sale with
                            // id 123 this gives "/cs/csdetail_123.html", resolved against the
                            // current page URL.
-                           detailurl = "/" + tag + "/" + tag +	"detail_" + id + ".html";
+                           detailurl = "/" + section + "/" + section +	"detail_" + id + ".html";
                            detailurl = GetContextUrl(CurUrl, detailurl);
                            break;
                         }
