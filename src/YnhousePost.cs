@@ -164,11 +164,11 @@ namespace HouseClient
             if (string.IsNullOrEmpty(msg))
             {
                 HtmlDocument doc = HtmlDocument.Create(body);
-                foreach (HtmlElement div in doc.GetElementsByTagName("span"))
+                foreach (HtmlElement span in doc.GetElementsByTagName("span"))
                 {
-                    if (div.CssClass == "errorMessage")
+                    if (span.CssClass == "errorMessage")
                     {
-                        msg = div.Text.Trim();
+                        msg = span.Text.Trim();
                         break;
                     }
                 }
@@ -319,8 +319,8 @@ namespace HouseClient
                             // city is tried instead.
                             curPage.SetSelectByText(list[0], CurrentHouseData.Wymc, 0);
 
-                            string ret = curPage.GetFieldByHtmlElement(list[0]).FieldValue;
-                            if (string.IsNullOrEmpty(ret) || ret.Contains("---"))
+                            string selected = curPage.GetFieldByHtmlElement(list[0]).FieldValue;
+                            if (string.IsNullOrEmpty(selected) || selected.Contains("---"))
                             {
                                 curPage.SetSelectByText(list[0], HouseGlobal.CurrentUser.City, 1);
                             }
@@ -410,8 +410,7 @@ namespace HouseClient
                     else if (formText.Contains("装修："))
                     {
                         List<HtmlElement> list = ele.GetElementsByTagName("select");
-                        string toSet = this.CurrentHouseData.ShortGanjiFitmentType;
-                        curPage.SetSelectByText(list[0], toSet, 1);
+                        curPage.SetSelectByText(list[0], this.CurrentHouseData.ShortGanjiFitmentType, 1);
                     }
                     else if (formText.Contains("房龄："))
                     {
@@ -561,10 +560,10 @@ namespace HouseClient
             for(int i = 1; i < list.Count; i++)
             {
                 string val = list[i].GetAttributeString("value", string.Empty);
-                foreach (string reject in valList)
+                foreach (string wanted in valList)
                 {
-                    if (!string.IsNullOrEmpty(reject) 
-                        && CrawlHelper.ContainsString(val, reject))
+                    if (!string.IsNullOrEmpty(wanted) 
+                        && CrawlHelper.ContainsString(val, wanted))
                     {
                         if (!retList.Contains(list[i]))
                         {
