@@ -65,10 +65,10 @@ namespace HouseClient
         protected override void LoginProc()
         {
             string html  = PostHelper.DownloadString(loginUrl);
-            string imgUrl = HousePostWebPage.GetFormHtmlByIndex(html,1);
-            if (!string.IsNullOrEmpty(imgUrl))
+            string form = HousePostWebPage.GetFormHtmlByIndex(html,1);
+            if (!string.IsNullOrEmpty(form))
             {
-                curPage = HousePostWebPage.Create(imgUrl);
+                curPage = HousePostWebPage.Create(form);
                 curPage.SetValue("username",CurrentSiteUser.UserName);
                 curPage.SetValue("password",CurrentSiteUser.Password);
                 curPage.SetValue("savetime","0");
@@ -100,8 +100,7 @@ namespace HouseClient
             string url = "http://www.0570fx.com/user/include/code.php?v=0.305147";
             // The login URL is sent as the referer so the image comes from the same session as the
             // login form.
-            Image image = this.PostHelper.GetImage(url, loginUrl, null);
-            return image;
+            return this.PostHelper.GetImage(url, loginUrl, null);
         }
 
         /// <summary>
@@ -479,9 +478,9 @@ namespace HouseClient
                     bool isEnd = false;
                     foreach (HtmlElement ele in eles)
                     {
-                        string t = ele.Text;
-                        t = t.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "");
-                        if (t.Contains("操作失败"))
+                        string rowText = ele.Text;
+                        rowText = rowText.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "");
+                        if (rowText.Contains("操作失败"))
                         {
                             isEnd = true;
                         }
@@ -514,8 +513,8 @@ namespace HouseClient
             PostHelper.UploadImages(url, CurUrl, curPage, null, ref body);
             if (!string.IsNullOrEmpty(body))
             {
-                string flag = CurrentHouseData.DataType == HouseDataType.Sell ? "信息发布成功" : "信息发布成功";
-                if (body.Contains(flag))
+                string successText = CurrentHouseData.DataType == HouseDataType.Sell ? "信息发布成功" : "信息发布成功";
+                if (body.Contains(successText))
                         {
                             //信息发布成功
                             Thread.Sleep(200);
