@@ -207,26 +207,26 @@ namespace HouseClient
                              curPage.SetFieldValue(feilds[0], "1"); // 市
                              curPage.AddField(new TextField("cityClassid", "1"));
                              // If no district name matches Wymc, the district value stays "0".
-                             string item = "0"; // 这里给一个默认值
+                             string areaId = "0"; // 这里给一个默认值
                              foreach(var kv in _dictAreaList)
                              {
                                  if (CrawlHelper.ContainsString(kv.Key, CurrentHouseData.Wymc))
                                  {
-                                     item = kv.Value;
+                                     areaId = kv.Value;
                                      break;
                                  }
                              }
                              // cityClassid is added twice, first with the city and then with the
                              // district, so both values are posted under the same name.
-                             curPage.AddField(new TextField("cityClassid", item));
-                             curPage.SetFieldValue(feilds[1], item); //县,区 
+                             curPage.AddField(new TextField("cityClassid", areaId));
+                             curPage.SetFieldValue(feilds[1], areaId); //县,区 
                          }else if (text.Contains("房型"))
                          {
                              var selects = e.GetElementsByTagName("select");
-                             string floor =  CurrentHouseData.SubTypeName;
+                             string typeName =  CurrentHouseData.SubTypeName;
                              if (CurrentHouseData.SubType == HouseDataSubType.Shop)
                              {
-                                 floor = "门面";
+                                 typeName = "门面";
                              }
                              else if (CurrentHouseData.SubType == HouseDataSubType.Standard)
                              {
@@ -236,13 +236,13 @@ namespace HouseClient
                                  // With 7 or fewer floors, the sub-type name is kept.
                                  if (CurrentHouseData.HouseFloor.FloorNum > 12)
                                  {
-                                     floor = "高层";
+                                     typeName = "高层";
                                  }else if (CurrentHouseData.HouseFloor.FloorNum > 7)
                                  {
-                                     floor = "小高层";
+                                     typeName = "小高层";
                                  }
                              }
-                             curPage.SetSelectByText(selects[0], floor, 0);
+                             curPage.SetSelectByText(selects[0], typeName, 0);
                          }else if (text.Contains("户型"))
                          {
                              var selects = e.GetElementsByTagName("select");
@@ -295,23 +295,23 @@ namespace HouseClient
                          else if (text.Contains("付款要求"))
                          {
                              var feilds = e.GetElementsByTagName("input");
-                             string floor = null;
+                             string payType = null;
                              int pay =CurrentHouseData.RentData.Payment.PayNum;
                              // The payment period in months is mapped to a radio choice: 12 or
                              // more is yearly, 6 to 11 is half-yearly, and anything lower is
                              // quarterly. For example, 3 gives 一季一付.
                              if (pay >= 12)
                              {
-                                 floor = "  一年一付";
+                                 payType = "  一年一付";
                              } else if (pay >= 6)
                              {
-                                 floor = "半年一付";
+                                 payType = "半年一付";
                              }
                              else
                              {
-                                 floor = "一季一付";
+                                 payType = "一季一付";
                              }
-                             curPage.SelectRadioByNextText(feilds[0], floor, 0);
+                             curPage.SelectRadioByNextText(feilds[0], payType, 0);
                          }
                          else if (text.Contains("年份"))  // 房龄 
                          {
@@ -367,17 +367,17 @@ namespace HouseClient
                 int imgNum = 1;
                 foreach (var image in allImages)
                 {
-                    var imgUrl = "http://manage.vip.0579.cn/ajaxcheck/Ajax_publish_UpImage.aspx";
+                    var uploadUrl = "http://manage.vip.0579.cn/ajaxcheck/Ajax_publish_UpImage.aspx";
                     var requires = new Dictionary<string, string>();
                     requires["PJC_Num"] = imgNum.ToString();
-                    var result = UploadImage(image, requires, null, imgUrl, CurUrl,
+                    var result = UploadImage(image, requires, null, uploadUrl, CurUrl,
                         "PJC_uploadfile_" + imgNum.ToString(), "image/jpeg");
                     if (result.Contains("uploadOk("))
                     {
                         // The second quoted argument of uploadOk( is the image path, resolved
                         // against the form page URL.
-                        var p1 = HouseHelper.Instance.ParseJsParam(result, '\'');
-                        SetFieldValue("$PicUrl_" + imgNum.ToString(), GetContextUrl(CurUrl, p1[1]));
+                        var jsParams = HouseHelper.Instance.ParseJsParam(result, '\'');
+                        SetFieldValue("$PicUrl_" + imgNum.ToString(), GetContextUrl(CurUrl, jsParams[1]));
                     }
 
                     imgNum++;
@@ -404,9 +404,9 @@ namespace HouseClient
                     {
                         string url = null;
                         // 管理地址
-                        string ganjiHouseID = null;
-                        var e = Openlab.Utils.Html.HtmlDocument.Create(html);
-                        foreach (var ele in e.GetElementsByTagName("a"))
+                        string houseId = null;
+                        var doc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                        foreach (var ele in doc.GetElementsByTagName("a"))
                         {
                             // The first link with the text 查看 gives the listing URL, and its N
                             // query parameter is used as the listing id. If no such link exists,
@@ -414,11 +414,11 @@ namespace HouseClient
                             if (ele.Text == "查看")
                             {
                                 url = HousePostBase.GetContextUrl(CurUrl, ele.GetAttributeString("href", string.Empty));
-                                ganjiHouseID = HouseHelper.Instance.GetUrlParamByName(url, "N");
+                                houseId = HouseHelper.Instance.GetUrlParamByName(url, "N");
                                 break;
                             }
                         }
-                        ItemPostStop(HousePostStatus.Create(true, url, ganjiHouseID));
+                        ItemPostStop(HousePostStatus.Create(true, url, houseId));
                     }
                 }
                 else
