@@ -9,11 +9,11 @@ namespace HouseClient
 {
     public class FC0570Post : HousePostBase
     {
-        /// <summary>
-        /// Suffix for the error log tag, prepended to the method label.
-        /// </summary>
         private string yzmName = string.Empty;
         private string loginUrl = "http://www.0570fc.com/userslogin.asp";
+        /// <summary>
+        /// Prefix of the error log tag, put before the method label.
+        /// </summary>
         private string Tag = "FC0570Post.";
         private HousePostWebPage curPage = null;
         private string sellUrl = "http://www.0570fc.com/myoffice/housescssaveinfo.asp";
@@ -24,11 +24,11 @@ namespace HouseClient
         }
         protected override void LoginProc()
         {
-            string url = PostHelper.DownloadString(loginUrl, loginUrl);
-            if (!string.IsNullOrEmpty(url))
+            string body = PostHelper.DownloadString(loginUrl, loginUrl);
+            if (!string.IsNullOrEmpty(body))
             {
                 // The login fields are in the page's second form, so index 1 is used here.
-                string formStr = HousePostWebPage.GetFormHtmlByIndex(url, 1);//取得第2个form的html代码
+                string formStr = HousePostWebPage.GetFormHtmlByIndex(body, 1);//取得第2个form的html代码
                 curPage = HousePostWebPage.Create(formStr);
                 curPage.SetValue("username", CurrentSiteUser.UserName);
                 curPage.SetValue("userpassword", CurrentSiteUser.Password);
@@ -170,30 +170,30 @@ namespace HouseClient
                 string formStr = HousePostWebPage.GetFormHtmlByIndex(body, 1);//取得第2个form的html代码
                 curPage = HousePostWebPage.Create(formStr);
                 HtmlElement formEle = curPage.Form;
-                foreach (var td in curPage.Form.GetElementsByTagName("tr"))
+                foreach (var tr in curPage.Form.GetElementsByTagName("tr"))
                 {
-                    var sface = "";
-                    sface = td.Text;
+                    var rowText = "";
+                    rowText = tr.Text;
                     // Plain, non-breaking and ideographic spaces are all removed, so labels match
                     // however the page pads them.
-                    sface = sface.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "");
-                    if (sface.Contains("房源标题："))
+                    rowText = rowText.Replace(" ", "").Replace("\u00A0", "").Replace("\u3000", "");
+                    if (rowText.Contains("房源标题："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         // Title is cut to 50 characters, and the address and estate fields below
                         // to 30.
                         curPage.SetFieldValue(inputs[0], CrawlHelper.SubString(CurrentHouseData.Title, 50));
                     }
-                    else if (sface.Contains("房源编号："))
+                    else if (rowText.Contains("房源编号："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.UserDefineCode);
                     }
                     // This is a separate if, not an else-if, so a row holding both a title and a
                     // building-type label still gets both set. The checks below it form one chain.
-                    if (sface.Contains("房源楼型："))
+                    if (rowText.Contains("房源楼型："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("select");
+                        List<HtmlElement> selects = tr.GetElementsByTagName("select");
                         string buildingType = "";
                         // Floor count to building class: 1–3 low-rise, 4–7 multi-storey, 8–11
                         // mid-high, 12–20 high-rise, 21 and up super high-rise. For example, 7
@@ -208,18 +208,18 @@ namespace HouseClient
                             buildingType = "高层";
                         else
                             buildingType = "超高层";
-                        curPage.SetSelectByText(inputs[0], buildingType, 0);
+                        curPage.SetSelectByText(selects[0], buildingType, 0);
 
                         // Usage and building type can share a row. The second select is only set
                         // when it exists.
-                        if (sface.Contains("房源用途：") && inputs.Count > 1)
+                        if (rowText.Contains("房源用途：") && selects.Count > 1)
                         {
-                            curPage.SetSelectByText(inputs[1], CurrentHouseData.SubTypeName, 0);
+                            curPage.SetSelectByText(selects[1], CurrentHouseData.SubTypeName, 0);
                         }
                     }
-                    else if (sface.Contains("房源类型："))
+                    else if (rowText.Contains("房源类型："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("select");
+                        List<HtmlElement> selects = tr.GetElementsByTagName("select");
                         
                         string buildingType = CurrentHouseData.SubTypeName;
                         HouseType type = CurrentHouseData.HouseType;
@@ -233,9 +233,9 @@ namespace HouseClient
                             else
                                 buildingType = string.Format("{0}室{1}厅", type.RoomCount, type.OfficeCount);
                         }
-                        curPage.SetSelectByText(inputs[0], buildingType, 0);
+                        curPage.SetSelectByText(selects[0], buildingType, 0);
 
-                        if (sface.Contains("房源装修：") && inputs.Count > 1)
+                        if (rowText.Contains("房源装修：") && selects.Count > 1)
                         {
                             var fitment=CurrentHouseData.ShortGanjiFitmentType;
                             // The local fitment names are mapped to the site's option texts. Any
@@ -248,34 +248,34 @@ namespace HouseClient
                                 fitment = "中档装修";
                             else
                                 fitment = "高档装修";
-                            curPage.SetSelectByText(inputs[1], fitment, 0);
+                            curPage.SetSelectByText(selects[1], fitment, 0);
                         }
                     }
-                    else if (sface.Contains("建成年代："))
+                    else if (rowText.Contains("建成年代："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SelectedRadioByValue(inputs[0], CurrentHouseData.HouseAge.ToString(), 0);
                     }
-                    else if (sface.Contains("房源楼层："))
+                    else if (rowText.Contains("房源楼层："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.HouseFloor.ProFloor.ToString());
                         curPage.SetFieldValue(inputs[1], CurrentHouseData.HouseFloor.FloorNum.ToString());
 
-                        if (sface.Contains("房源朝向："))
+                        if (rowText.Contains("房源朝向："))
                         {
-                            List<HtmlElement> inputs_ = td.GetElementsByTagName("select");
-                            curPage.SetFieldValue(inputs_[0], CurrentHouseData.ShortHouseOri);
+                            List<HtmlElement> selects = tr.GetElementsByTagName("select");
+                            curPage.SetFieldValue(selects[0], CurrentHouseData.ShortHouseOri);
                         }
                     }
-                    else if (sface.Contains("房源价格：")||sface.Contains("房源租金："))
+                    else if (rowText.Contains("房源价格：")||rowText.Contains("房源租金："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");                        
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");                        
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.Price.ToString());
                     }
-                    else if (sface.Contains("租赁方式："))
+                    else if (rowText.Contains("租赁方式："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.RentData.RentTypeString);
                         // The third input in this row is the area field, filled only when the row
                         // has one.
@@ -284,71 +284,71 @@ namespace HouseClient
                             curPage.SetFieldValue(inputs[2], CurrentHouseData.UseArea.ToString());
                         }
                     }
-                    else if (sface.Contains("房源面积："))
+                    else if (rowText.Contains("房源面积："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.UseArea.ToString());
                     }
-                    else if (sface.Contains("储藏间面积："))
+                    else if (rowText.Contains("储藏间面积："))
                     {
                         // Storage and attic areas are always sent as zero.
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], "0");
                     }
-                    else if (sface.Contains("阁楼面积："))
+                    else if (rowText.Contains("阁楼面积："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], "0");
                     }
-                    else if (sface.Contains("房源所在区："))
+                    else if (rowText.Contains("房源所在区："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("select");
+                        List<HtmlElement> selects = tr.GetElementsByTagName("select");
                         // The last argument here is -1, while the other select calls pass 0. The
                         // district select is the only one set this way.
-                        curPage.SetSelectByText(inputs[0], CurrentHouseData.Wymc, -1);
-                        if (sface.Contains("房源地址："))
+                        curPage.SetSelectByText(selects[0], CurrentHouseData.Wymc, -1);
+                        if (rowText.Contains("房源地址："))
                         {
-                            List<HtmlElement> inputs_ = td.GetElementsByTagName("input");
-                            curPage.SetFieldValue(inputs_[0], CrawlHelper.SubString(CurrentHouseData.Address, 30));
+                            List<HtmlElement> inputs = tr.GetElementsByTagName("input");
+                            curPage.SetFieldValue(inputs[0], CrawlHelper.SubString(CurrentHouseData.Address, 30));
                         }
                     }
-                    else if (sface.Contains("小区名称："))
+                    else if (rowText.Contains("小区名称："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CrawlHelper.SubString(CurrentHouseData.AreaName, 30));
                     }
-                    else if (sface.Contains("产权性质："))
+                    else if (rowText.Contains("产权性质："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CrawlHelper.SubString(CurrentHouseData.Privilege, 30));
                     }
-                    else if (sface.Contains("配套设施："))
+                    else if (rowText.Contains("配套设施："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.RentData.HouseHaveString);
                     }
-                    else if (sface.Contains("交通介绍："))
+                    else if (rowText.Contains("交通介绍："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                     }
-                    else if (sface.Contains("房屋介绍："))
+                    else if (rowText.Contains("房屋介绍："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("textarea");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("textarea");
                         curPage.SetFieldValue(inputs[0], CurrentHouseData.ContentText);
                     }
-                    else if (sface.Contains("联系人："))
+                    else if (rowText.Contains("联系人："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], DisplayName);
                     }
-                    else if (sface.Contains("联系电话："))
+                    else if (rowText.Contains("联系电话："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], MobileNo);
                     }
-                    else if (sface.Contains("联系邮箱："))
+                    else if (rowText.Contains("联系邮箱："))
                     {
-                        List<HtmlElement> inputs = td.GetElementsByTagName("input");
+                        List<HtmlElement> inputs = tr.GetElementsByTagName("input");
                         curPage.SetFieldValue(inputs[0], HouseGlobal.CurrentUser.Email);
                     }
                 }
@@ -367,33 +367,32 @@ namespace HouseClient
                     // This counter starts at 1 because the field ids are housespic1 and up, while
                     // the iframe list is zero-based and is read with i - 1.
                     int i = 1;
-                    foreach (var imgf in images)
+                    foreach (var image in images)
                     {
                         // The i-th photo goes to the i-th upload iframe, so this assumes the form
                         // has at least as many iframes as photos being sent, up to six.
                         posturl = GetContextUrl(CurUrl, iframes[i - 1].GetAttributeString("src", ""));
-                        string i_banner = PostHelper.DownloadString(posturl, CurUrl);//取得加载图片的页面
-                        string imgBanner = HousePostWebPage.GetFormHtmlByIndex(i_banner, 1);//取得第2个form的html代码
-                        HousePostWebPage iBanner = HousePostWebPage.Create(imgBanner);
-                        Dictionary<string, string> v = new Dictionary<string, string>();
-                        foreach (var item in iBanner.Fields)
+                        string uploadPageBody = PostHelper.DownloadString(posturl, CurUrl);//取得加载图片的页面
+                        string uploadFormHtml = HousePostWebPage.GetFormHtmlByIndex(uploadPageBody, 1);//取得第2个form的html代码
+                        HousePostWebPage uploadPage = HousePostWebPage.Create(uploadFormHtml);
+                        Dictionary<string, string> fields = new Dictionary<string, string>();
+                        foreach (var item in uploadPage.Fields)
                         {
-                            v[item.FieldName] = item.FieldValue;
+                            fields[item.FieldName] = item.FieldValue;
                         }
 
-                        string imgTemp = string.Empty;
-                        string uploadBanner = "http://www.0570fc.com/inc/upfile_save2.asp";
-                        imgTemp = UploadImage(imgf, v, null, uploadBanner, posturl, "file1", "image/pjpeg");
-                        if (!string.IsNullOrEmpty(imgTemp) && imgTemp.Contains("文件上传成功"))
+                        string uploadBody = string.Empty;
+                        string uploadUrl = "http://www.0570fc.com/inc/upfile_save2.asp";
+                        uploadBody = UploadImage(image, fields, null, uploadUrl, posturl, "file1", "image/pjpeg");
+                        if (!string.IsNullOrEmpty(uploadBody) && uploadBody.Contains("文件上传成功"))
                         {
                             string imgPath = string.Empty;
                             // The upload response writes the stored path into the parent form's
                             // housespicN field. The same path is copied into that field here, so
                             // the main form submits the photo. If the marker is missing, imgPath
                             // stays empty and the field is set to empty.
-                            CrawlHelper.TrySubString(imgTemp, "parent.document.getElementById('housespic" + i + "').value=\"", "\"", ref imgPath);
-                            string value = "housespic" + i;
-                            curPage.SetValue(value, imgPath);
+                            CrawlHelper.TrySubString(uploadBody, "parent.document.getElementById('housespic" + i + "').value=\"", "\"", ref imgPath);
+                            curPage.SetValue("housespic" + i, imgPath);
                         }
                         // The counter moves on even when an upload fails, so each photo keeps its
                         // own slot and the next one does not take the failed one's place.
@@ -427,8 +426,8 @@ namespace HouseClient
                         InputImageCodeCallbackHandler = null;
                     }
                     string rId = null;
-                    string searchbodyUrl = "http://www.0570fc.com/myoffice/houseslist.asp";
-                    postBody = PostHelper.DownloadString(searchbodyUrl, posturl);
+                    string listUrl = "http://www.0570fc.com/myoffice/houseslist.asp";
+                    postBody = PostHelper.DownloadString(listUrl, posturl);
                     // On the listing page the table of listings is in the third form, index 2,
                     // unlike the login and post pages, which use index 1.
                     string frmStr = HousePostWebPage.GetFormHtmlByIndex(postBody, 2);//取得第3个form的html代码
