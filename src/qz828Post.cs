@@ -178,13 +178,13 @@ namespace HouseClient
         /// Returns the sibling after the label element, skipping one non-element node such as
         /// whitespace text between them.
         /// </summary>
-        private HtmlElement getElement(HtmlElement tr)
+        private HtmlElement getElement(HtmlElement label)
         {
             HtmlElement next;
-            if (tr.Next.IsElement())
-                next = tr.Next as HtmlElement;
+            if (label.Next.IsElement())
+                next = label.Next as HtmlElement;
             else
-                next = tr.Next.Next as HtmlElement;
+                next = label.Next.Next as HtmlElement;
             return next;
         }
 
