@@ -110,135 +110,135 @@ namespace HouseClient
                var htmlform = curPage.Form;
                List<HtmlElement> list;
 
-               foreach (HtmlElement p in curPage.Form.GetElementsByTagName("tr"))
+               foreach (HtmlElement tr in curPage.Form.GetElementsByTagName("tr"))
                {
                    string plabel = null;
-                   List<HtmlElement> pptr = p.GetElementsByTagName("td");
-                   plabel = p.Text;
+                   List<HtmlElement> tds = tr.GetElementsByTagName("td");
+                   plabel = tr.Text;
                    plabel = plabel.Replace(" ", "").Replace("\xa0", "").Replace("\u3000","");
                    if (plabel.Contains("信息分类："))
                    {
-                       list = p.GetElementsByTagName("input");
-                       string ss = "店铺厂房";
+                       list = tr.GetElementsByTagName("input");
+                       string category = "店铺厂房";
                        // A listing that matches neither branch keeps the default category "店铺厂房".
                        if (CurrentHouseData.DataType == HouseDataType.Sell)
-                           ss = "二手房产";
+                           category = "二手房产";
                        else if (CurrentHouseData.DataType == HouseDataType.Rent)
-                           ss = "出租房屋";
-                       curPage.SelectRadioByNextText(list[0], ss);
+                           category = "出租房屋";
+                       curPage.SelectRadioByNextText(list[0], category);
                    }
                    else if (plabel.Contains("信息类型："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        // A listing that matches neither branch keeps the default type "出售信息".
-                       string ss = "出售信息";
+                       string infoType = "出售信息";
                        if (CurrentHouseData.DataType == HouseDataType.Sell)
-                           ss = "出售信息";
+                           infoType = "出售信息";
                        else if (CurrentHouseData.DataType == HouseDataType.Rent)
-                           ss = "出租信息";
-                       curPage.SelectedRadioByValue(list[0], ss);
+                           infoType = "出租信息";
+                       curPage.SelectedRadioByValue(list[0], infoType);
                    }
                    else if (plabel.Contains("小区名称："))
                    {
-                       // This row holds two label/value pairs. pptr[1] is the first value cell and
-                       // pptr[3] the second. The row text contains both labels, which is why the
+                       // This row holds two label/value pairs. tds[1] is the first value cell and
+                       // tds[3] the second. The row text contains both labels, which is why the
                        // second label is tested inside this branch.
-                       list = pptr[1].GetElementsByTagName("input");
+                       list = tds[1].GetElementsByTagName("input");
                        // The text box gets the area name passed through SubString(20), while the
                        // select below is matched against the full name.
                        curPage.SetFieldValue(list[0], CurrentHouseData.AreaName.SubString(20));
-                       list = pptr[1].GetElementsByTagName("select");
+                       list = tds[1].GetElementsByTagName("select");
                        curPage.SetSelectByValue(list[0], CurrentHouseData.AreaName);
                        if (plabel.Contains("户型："))
                        {
-                           list = pptr[3].GetElementsByTagName("select");
+                           list = tds[3].GetElementsByTagName("select");
                            curPage.SetSelectByValue(list[0], GetHouseType());
                        }
                    }
                    else if (plabel.Contains("楼高："))
                    {
-                       list = pptr[1].GetElementsByTagName("input");
+                       list = tds[1].GetElementsByTagName("input");
                        // Both floor values are written with ToString, so they reach the form as
                        // the plain numbers held in HouseFloor.
                        curPage.SetFieldValue(list[0], CurrentHouseData.HouseFloor.FloorNum.ToString());
                        if (plabel.Contains("所在楼层："))
                        {
-                           list = pptr[3].GetElementsByTagName("input");
+                           list = tds[3].GetElementsByTagName("input");
                            curPage.SetFieldValue(list[0], CurrentHouseData.HouseFloor.ProFloor.ToString());
                        }
                    }
                    else if (plabel.Contains("面积："))
                    {
-                       list = pptr[1].GetElementsByTagName("input");
+                       list = tds[1].GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], CurrentHouseData.UseArea.ToString());
                        if (plabel.Contains("区域："))
                        {
-                           list = pptr[3].GetElementsByTagName("select");
+                           list = tds[3].GetElementsByTagName("select");
                            // The district is matched by its visible option text, not by its value.
                            curPage.SetSelectByText(list[0], CurrentHouseData.Wymc);
                        }
                    }
                    else if (plabel.Contains("装修情况："))
                    {
-                       list = pptr[1].GetElementsByTagName("input");
+                       list = tds[1].GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], CurrentHouseData.FitmentType);
                        if (plabel.Contains("房屋朝向："))
                        {
 
-                           list = pptr[3].GetElementsByTagName("input");
+                           list = tds[3].GetElementsByTagName("input");
                            curPage.SetFieldValue(list[0], CurrentHouseData.ShortHouseOri);
                        }
                    }
                    else if (plabel.Contains("详细地址："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], CurrentHouseData.Address);
                    }
                    else if (plabel.Contains("价格："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], CurrentHouseData.Price.ToString());
                    }
                    else if (plabel.Contains("备注："))
                    {
-                       list = p.GetElementsByTagName("textarea");
+                       list = tr.GetElementsByTagName("textarea");
                        curPage.SetFieldValue(list[0], CurrentHouseData.ContentText);
                    }
                    else if (plabel.Contains("联系姓名："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], DisplayName);
                    }
                    else if (plabel.Contains("联系电话："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], MobileNo);
                    }
                    else if (plabel.Contains("手机号码："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], MobileNo);
                    }
                    else if (plabel.Contains("电子邮箱："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], HouseGlobal.CurrentUser.Email);
                    }
                  
                    else if (plabel.Contains("QQ号码："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        curPage.SetFieldValue(list[0], HouseGlobal.CurrentUser.OICQ);
                    }
                    else if (plabel.Contains("密码设置："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                        // The listing's edit password is the same as the site account password.
                        curPage.SetFieldValue(list[0], CurrentSiteUser.Password);
                    }
                    else if (plabel.Contains("验证码："))
                    {
-                       list = p.GetElementsByTagName("input");
+                       list = tr.GetElementsByTagName("input");
                       // This records the captcha input's field name. If the form has no captcha
                       // row, the name stays empty and the form is posted directly.
                       TextField imgcode= curPage.GetFieldByHtmlElement(list[0]);
@@ -261,9 +261,7 @@ namespace HouseClient
            }
            else
            {
-               string errMsg;
-               errMsg= GetErrorMessage(body, "PostHouseData:");
-               PostNext(errMsg);
+               PostNext(GetErrorMessage(body, "PostHouseData:"));
            }
        }
 
@@ -275,16 +273,16 @@ namespace HouseClient
             // recorded from the form.
             curPage.SetValue("housecode", imgCode);
            }
-           string mpostUrl;
+           string postUrl;
          // The form action is resolved against the posting page URL, as in the login.
-         mpostUrl= GetContextUrl(CurUrl, curPage.Form.GetAttributeString("action", string.Empty));
-         string localbody=null;
-      PostHelper.PostForm(mpostUrl, CurUrl, curPage, null, ref localbody);
-         if (!string.IsNullOrEmpty(localbody))
+         postUrl= GetContextUrl(CurUrl, curPage.Form.GetAttributeString("action", string.Empty));
+         string body=null;
+      PostHelper.PostForm(postUrl, CurUrl, curPage, null, ref body);
+         if (!string.IsNullOrEmpty(body))
          {
                 // A post counts as successful unless the response contains the site's error-page
                 // heading.
-                if (!localbody.Contains("产生错误的可能原因："))
+                if (!body.Contains("产生错误的可能原因："))
                 {
                     // The captcha dialog is reported as finished and then the handler is cleared,
                     // so it fires only once per input.
@@ -294,26 +292,26 @@ namespace HouseClient
                         InputImageCodeCallbackHandler = null;
                     }
 
-                    string newUrl = null;
-                    string idPath = null;
-                    HtmlDocument dom2 = HtmlDocument.Create(localbody);
-                    // The listing id comes from the first link whose text contains "象山房产". If no
-                    // such link exists, idPath stays null and newUrl stays null.
-                    foreach (HtmlElement t in dom2.GetElementsByTagName("a"))
+                    string houseId = null;
+                    string houseUrl = null;
+                    HtmlDocument dom = HtmlDocument.Create(body);
+                    // The listing's URL is the href of the first link whose text contains "象山房产",
+                    // with an empty id. If no such link exists, houseUrl and houseId both stay null.
+                    foreach (HtmlElement link in dom.GetElementsByTagName("a"))
                     {
-                        if (t.Text.ContainsString("象山房产"))
+                        if (link.Text.ContainsString("象山房产"))
                         {
-                            idPath = t.GetAttributeString("href", string.Empty);
-                            newUrl = "";
+                            houseUrl = link.GetAttributeString("href", string.Empty);
+                            houseId = "";
                             break;
                         }
                     }
-                    ItemPostStop(HousePostStatus.Create(true, idPath, newUrl));
+                    ItemPostStop(HousePostStatus.Create(true, houseUrl, houseId));
                 }
                 else
                 {
                     string erromsg;
-                    erromsg = GetErrorMessage(localbody, "SubmitPost:");
+                    erromsg = GetErrorMessage(body, "SubmitPost:");
                     // On a captcha error, input the user just typed is reported back as rejected
                     // so the user can retry. Without a pending handler, a fresh image is requested
                     // instead.
@@ -362,9 +360,9 @@ namespace HouseClient
            // and as the form's codename field, so the server can pair the image with the answer.
            // Each call replaces the token, so only the latest image's code is accepted. The t
            // parameter only makes each image URL different.
-           string pzstr = _ran.Next(100000, 999999).ToString();
-          string url= "http://www.xsrm.com/file/code.asp?s=" + pzstr + "&t=" + _ran.Next().ToString();
-          curPage.SetValue("codename", pzstr);
+           string token = _ran.Next(100000, 999999).ToString();
+          string url= "http://www.xsrm.com/file/code.asp?s=" + token + "&t=" + _ran.Next().ToString();
+          curPage.SetValue("codename", token);
           return PostHelper.GetImage(url, loginUrl, null);
       }
 
@@ -413,14 +411,14 @@ namespace HouseClient
                     {
                         HtmlDocument dom = HtmlDocument.Create(body);
                         List<HtmlElement> list = dom.GetElementsByTagName("li");
-                        foreach (HtmlElement p in list)
+                        foreach (HtmlElement li in list)
                         {
                             // Messages are gathered from list items containing a full-width "！".
                             // Each one is prefixed with " ，", so items "A！" and "B！" give " ，A！
                             // ，B！".
-                            if (p.Text.Contains("！"))
+                            if (li.Text.Contains("！"))
                             {
-                                errorMsg += " ，" + p.Text.Trim();
+                                errorMsg += " ，" + li.Text.Trim();
                             }
                         }
                         if (string.IsNullOrEmpty(errorMsg))
