@@ -127,8 +127,7 @@ namespace HouseClient
                     }
                     LogManager.Error(this.Tag + "LoginProc:" + body);
 
-                    string error = body;
-                    this.LoginCallback(false, error);
+                    this.LoginCallback(false, body);
                 }
             }
             else
@@ -187,19 +186,19 @@ namespace HouseClient
                         // Labels are matched against the whole row text, so a row is taken by the
                         // first branch whose label it contains. For example, a row holding both
                         // "价格：" and "月租" is filled by the price branch.
-                        string cols1 = row.Text;
-                        if (cols1.Contains("房源编号："))
+                        string rowText = row.Text;
+                        if (rowText.Contains("房源编号："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0], this.CurrentHouseData.UserDefineCode);
                         }
-                        else if (cols1.Contains("小区名称："))
+                        else if (rowText.Contains("小区名称："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0],
                                 this.CurrentHouseData.AreaName);
                         }
-                        else if (cols1.Contains("房屋类型："))
+                        else if (rowText.Contains("房屋类型："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             // The trailing number passed to SetSelectByText differs by field: 1
@@ -207,25 +206,25 @@ namespace HouseClient
                             this.curPage.SetSelectByText(ctrls[0],
                                 this.CurrentHouseData.SubTypeName, 1);
                         }
-                        else if (cols1.Contains("房屋结构："))
+                        else if (rowText.Contains("房屋结构："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             this.curPage.SetSelectByText(ctrls[0],
                                 this.CurrentHouseData.Jzjg, 1);
                         }
-                        else if (cols1.Contains("面积："))
+                        else if (rowText.Contains("面积："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0],
                             this.CurrentHouseData.BuildArea.ToString());
                         }
-                        else if (cols1.Contains("价格说明：") || cols1.Contains("价格：") || cols1.Contains("月租"))
+                        else if (rowText.Contains("价格说明：") || rowText.Contains("价格：") || rowText.Contains("月租"))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0],
                             this.CurrentHouseData.Price.ToString());
                         }
-                        else if (cols1.Contains("户型：") || cols1.Contains("套型："))
+                        else if (rowText.Contains("户型：") || rowText.Contains("套型："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             var houseType = this.CurrentHouseData.HouseType;
@@ -234,7 +233,7 @@ namespace HouseClient
                             this.curPage.SetSelectByText(ctrls[2], CrawlHelper.CovertIntToToUpper(houseType.ToiletCount), -1);
                             this.curPage.SetSelectByText(ctrls[3], CrawlHelper.CovertIntToToUpper(houseType.CookroomCount), -1);
                         }
-                        else if (cols1.Contains("权属："))
+                        else if (rowText.Contains("权属："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             // The land and ownership type are always sent with the same fixed
@@ -245,13 +244,13 @@ namespace HouseClient
                             this.curPage.SetSelectByText(ctrls[1],
                                 "个人产权", 1);
                         }
-                        else if (cols1.Contains("朝向："))
+                        else if (rowText.Contains("朝向："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             this.curPage.SetSelectByText(ctrls[0],
                                 this.CurrentHouseData.ShortHouseOri, 1);
                         }
-                        else if (cols1.Contains("装修情况："))
+                        else if (rowText.Contains("装修情况："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             string ganjiFitmentType = null;
@@ -269,7 +268,7 @@ namespace HouseClient
                             this.curPage.SetSelectByText(ctrls[0],
                             ganjiFitmentType, 1);
                         }
-                        else if (cols1.Contains("房屋楼层："))
+                        else if (rowText.Contains("房屋楼层："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0],
@@ -277,20 +276,20 @@ namespace HouseClient
                             this.curPage.SetFieldValue(ctrls[1],
                                 this.CurrentHouseData.HouseFloor.FloorNum.ToString());
                         }
-                        else if (cols1.Contains("设备说明："))
+                        else if (rowText.Contains("设备说明："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SelectedCheckboxByValues(ctrls[0],
                                 this.CurrentHouseData.RentData.HouseHave);
                         }
-                        else if (cols1.Contains("房源标题："))
+                        else if (rowText.Contains("房源标题："))
                         {
                             var ctrls = row.GetElementsByTagName("input");
                             this.curPage.SetFieldValue(ctrls[0],
                                 CrawlHelper.SubString(CurrentHouseData.Title, 20)); 
                             //标题限制20个字符
                         }
-                        else if (cols1.Contains("域："))
+                        else if (rowText.Contains("域："))
                         {
                             var ctrls = row.GetElementsByTagName("select");
                             var wymc = this.CurrentHouseData.Wymc;
@@ -303,7 +302,7 @@ namespace HouseClient
                             this.curPage.SetSelectByText(ctrls[ctrls.Count - 1],
                                 wymc, 1);
                         }
-                        else if (cols1.Contains("备注："))
+                        else if (rowText.Contains("备注："))
                         {
                             var ctrls = row.GetElementsByTagName("textarea");
                             this.curPage.SetFieldValue(ctrls[0],
@@ -357,26 +356,26 @@ namespace HouseClient
 
                             if (!string.IsNullOrEmpty(refId))
                             {
-                                string refId1 = string.Empty;
+                                string picId = string.Empty;
                                 // The upload path segment differs by DataType. Rent later uses a
                                 // fixed lowercase address that replaces the one built here.
                                 string mod = this.CurrentHouseData.DataType == HouseDataType.Sell ? "OutOld" : "OutRent";
                                 try
                                 {
-                                    var images2 = this.CurrentHouseData.AllImages;
+                                    var images = this.CurrentHouseData.AllImages;
                                     // Only the first six images are uploaded, and any beyond that
                                     // are skipped.
-                                    if (images2.Count > 6)
+                                    if (images.Count > 6)
                                     {
-                                        images2 = images2.GetRange(0, 6);
+                                        images = images.GetRange(0, 6);
                                     }
-                                    string imageServer1 = "http://user.0579fw.com/Agency/" + mod + "Upload/" + refId + "/" + mod;
+                                    string uploadUrl = "http://user.0579fw.com/Agency/" + mod + "Upload/" + refId + "/" + mod;
                                     if (this.CurrentHouseData.DataType == HouseDataType.Rent)
                                     {
-                                        imageServer1 = "http://user.0579fw.com/agency/outrentupload/" + refId + "/outrent";
+                                        uploadUrl = "http://user.0579fw.com/agency/outrentupload/" + refId + "/outrent";
                                     }
 
-                                    foreach (var image in images2)
+                                    foreach (var image in images)
                                     {
                                         var fileInfo = new FileInfo(image.LocalImage);
                                         var data = new Dictionary<string, string>();
@@ -388,16 +387,16 @@ namespace HouseClient
                                         data["type"] = "image/jpeg";
                                         data["size"] = fileInfo.Length.ToString();
                                         data["lastModifiedDate"] = "Mon Jul 14 2014 19:20:06 GMT+0800 (北京时间)";
-                                        var fromData = this.UploadImage(image, data, null, imageServer1, this.CurUrl, "upfile", "image/jpeg");
-                                        if (!string.IsNullOrEmpty(fromData))
+                                        var uploadBody = this.UploadImage(image, data, null, uploadUrl, this.CurUrl, "upfile", "image/jpeg");
+                                        if (!string.IsNullOrEmpty(uploadBody))
                                         {
                                             // After the first successful upload, the upload page
                                             // is read once to get a picture id from its delete
                                             // link. Later uploads do not change it.
-                                            if (string.IsNullOrEmpty(refId1))
+                                            if (string.IsNullOrEmpty(picId))
                                             {
-                                                body = this.PostHelper.DownloadString(imageServer1, imageServer1);
-                                                CrawlHelper.TrySubString(body, "ajaxFormGet('", "','delete'", ref refId1);
+                                                body = this.PostHelper.DownloadString(uploadUrl, uploadUrl);
+                                                CrawlHelper.TrySubString(body, "ajaxFormGet('", "','delete'", ref picId);
                                             }
                                         }
                                     }
@@ -410,16 +409,16 @@ namespace HouseClient
                                 // The first uploaded picture is made the default, which needs the
                                 // picture id. It is sent as an XMLHttpRequest so the site treats
                                 // it as an AJAX call.
-                                if (!string.IsNullOrEmpty(refId1))
+                                if (!string.IsNullOrEmpty(picId))
                                 {
-                                    string contextUrl2 = "http://user.0579fw.com/agency/" + mod + "upload/" + refId + "/" + mod + "?pid=" + refId1 + "&pact=default&_=1415775191342";
+                                    string setDefaultUrl = "http://user.0579fw.com/agency/" + mod + "upload/" + refId + "/" + mod + "?pid=" + picId + "&pact=default&_=1415775191342";
                                     //setdefault
                                     var header = new Dictionary<string, string>();
                                     header["X-Requested-With"] = "XMLHttpRequest";
 
                                     var headers = string.Empty;
 
-                                    this.PostHelper.DownloadString(contextUrl2, this.CurUrl, header, out body, out headers);
+                                    this.PostHelper.DownloadString(setDefaultUrl, this.CurUrl, header, out body, out headers);
                                 }
                             }
 
@@ -431,8 +430,7 @@ namespace HouseClient
                         else
                         {
                             LogManager.Error(this.Tag + "PostHouseData 2:" + body);
-                            string error2 = body;
-                            this.PostNext(error2);
+                            this.PostNext(body);
                         }
                     }
                     else
